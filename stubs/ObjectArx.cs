@@ -1,0 +1,203 @@
+// Stand-in for the CAD host's native API (the aced…/acdb… calls, the AcDb…/AcRx… types and
+// AcArray): a plain stand-in over an in-memory drawing, so that the plug-in's code runs without
+// the host. Prompts write to Console.Out and read their reply from Console.In.
+using System.Runtime.InteropServices;
+
+namespace Acad
+{
+    internal enum ErrorStatus
+    {
+        eOk = 0,
+        eKeyNotFound,
+        eDuplicateRecordName,
+    }
+}
+
+namespace AcDb
+{
+    internal enum OpenMode
+    {
+        kForRead,
+        kForWrite,
+        kForNotify,
+    }
+}
+
+namespace AcRx
+{
+    /// <summary>The host's messages to the plug-in, 0 to 13.</summary>
+    internal enum AppMsgCode
+    {
+        kInitAppMsg = 0,
+        kUnloadAppMsg = 1,
+    }
+
+    internal enum AppRetCode
+    {
+        kRetOK = 0,
+    }
+}
+
+/// <summary>A drawing object's id.</summary>
+internal unsafe struct AcDbObjectId
+{
+    internal AcDbStub* Stub;
+}
+
+internal struct AcDbStub { }
+
+internal unsafe struct AcRxClass
+{
+    internal char* Name;
+    internal char* DxfName;
+    internal AcRxClass* Parent;
+}
+
+// AcArray-shaped holders: the elements, the count in use, the count allocated and the growth step.
+internal unsafe struct jc { internal void* Data; internal int Physical; internal int Logical; internal int Grow; }
+internal unsafe struct qg { internal void* Data; internal int Physical; internal int Logical; internal int Grow; }
+internal unsafe struct qh { internal void* Data; internal int Physical; internal int Logical; internal int Grow; }
+internal unsafe struct qc { internal void* Data; internal int Physical; internal int Logical; internal int Grow; }
+internal unsafe struct jb { internal void* Data; internal int Physical; internal int Logical; internal int Grow; }
+internal unsafe struct qf { internal void* Data; internal int Physical; internal int Logical; internal int Grow; }
+internal unsafe struct AcGsKernelDescriptor { internal void* Data; internal int Physical; internal int Logical; internal int Grow; }
+internal unsafe struct AcGiKernelDescriptor { internal void* Data; internal int Physical; internal int Logical; internal int Grow; }
+
+[StructLayout(LayoutKind.Sequential, Size = 24)]
+internal struct AcDMMWideString { }
+
+[StructLayout(LayoutKind.Sequential, Size = 32)]
+internal unsafe struct AcDMMXMLAttribute
+{
+    internal char* Name;
+    internal char* Value;
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 64)]
+internal unsafe struct AcDMMEPlotProperty
+{
+    internal char* Name;
+    internal char* Value;
+}
+
+internal struct AcUniqueString { }
+
+internal unsafe struct AcString
+{
+    internal char* Data;
+}
+
+internal unsafe struct AcDbSymbolTableRecord
+{
+    internal fixed char Name[64];
+    internal AcDbObjectId Id;
+}
+
+internal unsafe struct AcDbSymbolTable
+{
+    internal AcDbSymbolTableRecord* Records;
+    internal int Count;
+    internal int Capacity;
+}
+
+internal unsafe struct AcDbLayerTableRecord
+{
+    internal fixed char Name[64];
+    internal AcDbObjectId Id;
+}
+
+internal unsafe struct AcDbViewportTableRecord
+{
+    internal fixed char Name[64];
+    internal AcDbObjectId Id;
+}
+
+internal unsafe struct AcDbLayerTable
+{
+    internal AcDbSymbolTableRecord* Records;
+    internal int Count;
+    internal int Capacity;
+}
+
+internal unsafe struct AcDbLinetypeTable
+{
+    internal AcDbSymbolTableRecord* Records;
+    internal int Count;
+    internal int Capacity;
+}
+
+internal unsafe struct AcDbViewportTable
+{
+    internal AcDbSymbolTableRecord* Records;
+    internal int Count;
+    internal int Capacity;
+}
+
+internal unsafe struct AcDbSymbolTableIterator
+{
+    internal AcDbSymbolTable* Table;
+    internal int Index;
+}
+
+internal unsafe struct AcDbBlockTableIterator
+{
+    internal AcDbSymbolTable* Table;
+    internal int Index;
+}
+
+internal unsafe struct AcDbLayerTableIterator
+{
+    internal AcDbSymbolTable* Table;
+    internal int Index;
+}
+
+/// <summary>A block (model space among them): its record and the entities in it.</summary>
+internal unsafe struct AcDbBlockTableRecord
+{
+    internal AcDbSymbolTableRecord Record;
+    internal AcDbEntity** Entities;
+    internal int Count;
+    internal int Capacity;
+}
+
+internal struct AcDbEntity
+{
+    internal int Colour;
+}
+
+internal unsafe struct AcDbText
+{
+    internal AcDbEntity Entity;
+    internal fixed char Text[256];
+    internal sPoint Position;
+    internal sPoint Normal;
+    internal double Height;
+    internal double WidthFactor;
+    internal double Rotation;
+}
+
+internal unsafe struct resbuf
+{
+    internal resbuf* Next;
+}
+
+internal unsafe struct acb
+{
+    internal AcDbViewportTable* Table;
+}
+
+internal unsafe struct acc
+{
+    internal AcDbViewportTable* Table;
+}
+
+internal struct HWND__ { }
+internal struct AcRxObject { }
+internal struct AcRxEventReactor { }
+internal struct AcEditorReactor { }
+internal struct AcDbObjectReactor { }
+internal struct AcRxDbxApp { }
+internal struct CAcExtensionModule { }
+internal struct CRuntimeClass { }
+internal struct COleObjectFactory { }
+internal struct CSimpleList { }
