@@ -1,13 +1,7 @@
 using System;
 using System.Linq;
-using Autodesk.AutoCAD.Runtime;
 using Autodesk.AutoCAD.DatabaseServices;
-using Autodesk.AutoCAD.EditorInput;
-using Autodesk.AutoCAD.Windows;
-using Autodesk.AutoCAD.Geometry;
-using Autodesk.AutoCAD.ApplicationServices;
 using System.Runtime.InteropServices;
-using acApp = Autodesk.AutoCAD.ApplicationServices.Application;
 static unsafe partial class Module7
 {
 	// HRESULT returned by the safe integer helpers on overflow.
@@ -695,7 +689,7 @@ static unsafe partial class Module7
 		{
 			*bulgeMinor = 0d;
 			*bulgeMajor = 0d;
-			double halfChord = sPointDistance2D(startPoint, endPoint) * 0.5;
+			double halfChord = Distance2D(startPoint, endPoint) * 0.5;
 			// Allows a radius up to 1e-6 shorter than the half chord, and the Abs in the square
 			// root keeps that case from taking the root of a negative number. A zero-length chord
 			// gives no result. For chord 2 and radius 1 (a semicircle), both bulges are 1.
@@ -719,7 +713,7 @@ static unsafe partial class Module7
 		if (*bulge != 0d)
 			*length = BulgeArcLength(startPoint, endPoint, bulge);
 		else
-			*length = sPointDistance2D(startPoint, endPoint);
+			*length = Distance2D(startPoint, endPoint);
 		return true;
 	}
 

@@ -68,6 +68,8 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         internal TransactionManager TransactionManager { get; }
 
+        internal UnitsValue Insunits { get; set; }
+
         internal IEnumerable<DBObject> Objects => objects.Values;
 
         internal ObjectId Add(DBObject obj)
@@ -128,6 +130,15 @@ namespace Autodesk.AutoCAD.DatabaseServices
     internal static class HostApplicationServices
     {
         internal static Database WorkingDatabase { get; set; } = new Database();
+    }
+
+    /// <summary>A drawing's length unit; a new drawing has none set.</summary>
+    internal enum UnitsValue
+    {
+        Undefined,
+        Millimeters,
+        Centimeters,
+        Meters,
     }
 }
 

@@ -219,4 +219,189 @@ internal unsafe partial class Module7
         lstrcpyW(d, source);
         return destination;
     }
+
+    /// <summary>Copies at most size - 1 chars of text to destination and ends it; returns the count copied.</summary>
+    internal static int CopyString(string text, char* destination, int size)
+    {
+        int n = Math.Min(text.Length, size - 1);
+        text.AsSpan(0, n).CopyTo(new Span<char>(destination, n));
+        destination[n] = '\0';
+        return n;
+    }
+
+    private static ReadOnlySpan<char> Chars(char* text) => MemoryMarshal.CreateReadOnlySpanFromNullTerminated(text);
+
+    internal static char* ngk(char* text, char* find)
+    {
+        int i = Chars(text).IndexOf(Chars(find));
+        return i < 0 ? null : text + i;
+    }
+
+    internal static char* ngw(char* text, char* set)
+    {
+        int i = Chars(text).IndexOfAny(Chars(set));
+        return i < 0 ? null : text + i;
+    }
+
+    internal static char* ngx(char* text, char c)
+    {
+        int i = c == '\0' ? Chars(text).Length : Chars(text).LastIndexOf(c);
+        return i < 0 ? null : text + i;
+    }
+
+    internal static void ins(ATL.lf* buffer)
+    {
+        buffer->Length = Chars(buffer->Data).Length;
+    }
+
+    /// <summary>Reads up to count - 1 chars through the newline (text mode: '\r' dropped); null at the end.</summary>
+    internal static char* fgetws(char* line, int count, _iobuf* file)
+    {
+        System.IO.TextReader reader = (System.IO.TextReader)GCHandle.FromIntPtr(file->Reader).Target;
+        int n = 0, c;
+        while (n < count - 1 && (c = reader.Read()) >= 0)
+        {
+            if (c == '\r')
+            {
+                continue;
+            }
+            line[n++] = (char)c;
+            if (c == '\n')
+            {
+                break;
+            }
+        }
+        line[n] = '\0';
+        return n == 0 ? null : line;
+    }
+
+    internal static uint GetFileAttributesW(char* fileName)
+    {
+        string path = new string(fileName);
+        return System.IO.Directory.Exists(path) ? 16u : System.IO.File.Exists(path) ? 128u : uint.MaxValue;
+    }
+
+    /// <summary>An INI file's lines, the line of key in section (-1 when absent) and the line after the section's last entry (-1 when no section).</summary>
+    private static System.Collections.Generic.List<string> ReadIni(char* file, char* section, char* key, out int keyLine, out int sectionEnd)
+    {
+        string path = new string(file);
+        System.Collections.Generic.List<string> lines = System.IO.File.Exists(path) ? new(System.IO.File.ReadAllLines(path)) : new();
+        keyLine = sectionEnd = -1;
+        bool inSection = false;
+        for (int i = 0; i < lines.Count; i++)
+        {
+            string line = lines[i].Trim();
+            int equals = line.IndexOf('=');
+            if (line.StartsWith('['))
+            {
+                inSection = line.EndsWith(']') && line[1..^1].Trim().Equals(new string(section), StringComparison.OrdinalIgnoreCase);
+                if (inSection && sectionEnd < 0)
+                {
+                    sectionEnd = i + 1;
+                }
+            }
+            else if (inSection && line.Length > 0)
+            {
+                sectionEnd = i + 1;
+                if (equals > 0 && keyLine < 0 && line[..equals].Trim().Equals(new string(key), StringComparison.OrdinalIgnoreCase))
+                {
+                    keyLine = i;
+                }
+            }
+        }
+        return lines;
+    }
+
+    private static string IniValue(char* section, char* key, char* file)
+    {
+        System.Collections.Generic.List<string> lines = ReadIni(file, section, key, out int keyLine, out _);
+        return keyLine < 0 ? null : lines[keyLine][(lines[keyLine].IndexOf('=') + 1)..].Trim();
+    }
+
+    internal static uint GetPrivateProfileStringW(char* section, char* key, char* defaultValue, char* buffer, uint size, char* file)
+    {
+        return (uint)CopyString(IniValue(section, key, file) ?? new string(defaultValue), buffer, (int)size);
+    }
+
+    /// <summary>The leading whole number of the value (0 when there is none), or the default when the key is absent.</summary>
+    internal static uint GetPrivateProfileIntW(char* section, char* key, int defaultValue, char* file)
+    {
+        string value = IniValue(section, key, file);
+        if (value == null)
+        {
+            return (uint)defaultValue;
+        }
+        int.TryParse(System.Text.RegularExpressions.Regex.Match(value, @"^-?\d+").Value, out int result);
+        return (uint)result;
+    }
+
+    internal static int WritePrivateProfileStringW(char* section, char* key, char* value, char* file)
+    {
+        System.Collections.Generic.List<string> lines = ReadIni(file, section, key, out int keyLine, out int sectionEnd);
+        string entry = new string(key) + "=" + new string(value);
+        if (keyLine >= 0)
+        {
+            lines[keyLine] = entry;
+        }
+        else if (sectionEnd >= 0)
+        {
+            lines.Insert(sectionEnd, entry);
+        }
+        else
+        {
+            lines.Add("[" + new string(section) + "]");
+            lines.Add(entry);
+        }
+        System.IO.File.WriteAllLines(new string(file), lines);
+        return 1;
+    }
+
+    /// <summary>Names path/(first 3 of prefix)(hex number).TMP; with unique 0 it picks an unused number and creates the file.</summary>
+    internal static uint GetTempFileNameW(char* path, char* prefix, uint unique, char* tempFileName)
+    {
+        string start = new string(prefix), name;
+        uint n = unique;
+        do
+        {
+            if (unique == 0u)
+            {
+                n = (uint)Random.Shared.Next(1, 65536);
+            }
+            name = System.IO.Path.Combine(new string(path), start[..Math.Min(3, start.Length)] + n.ToString("X") + ".TMP");
+        }
+        while (unique == 0u && System.IO.File.Exists(name));
+        if (unique == 0u)
+        {
+            System.IO.File.Create(name).Dispose();
+        }
+        CopyString(name, tempFileName, 260);
+        return n;
+    }
+
+    internal static int MessageBoxW(HWND__* window, char* text, char* caption, uint type)
+    {
+        Console.WriteLine(new string(caption) + ": " + new string(text));
+        return 1;
+    }
+
+    internal static void InitializeCriticalSection(_RTL_CRITICAL_SECTION* section)
+    {
+        section->Lock = GCHandle.ToIntPtr(GCHandle.Alloc(new object()));
+    }
+
+    internal static void DeleteCriticalSection(_RTL_CRITICAL_SECTION* section)
+    {
+        GCHandle.FromIntPtr(section->Lock).Free();
+        section->Lock = IntPtr.Zero;
+    }
+
+    internal static void EnterCriticalSection(_RTL_CRITICAL_SECTION* section)
+    {
+        System.Threading.Monitor.Enter(GCHandle.FromIntPtr(section->Lock).Target);
+    }
+
+    internal static void LeaveCriticalSection(_RTL_CRITICAL_SECTION* section)
+    {
+        System.Threading.Monitor.Exit(GCHandle.FromIntPtr(section->Lock).Target);
+    }
 }

@@ -201,3 +201,107 @@ internal struct CAcExtensionModule { }
 internal struct CRuntimeClass { }
 internal struct COleObjectFactory { }
 internal struct CSimpleList { }
+
+/// <summary>A view: the point looked at, the direction from it to the eye, and the field's size.</summary>
+internal struct AcDbViewTableRecord
+{
+    internal sPoint Target;
+    internal sPoint ViewDirection;
+    internal double Height;
+    internal double Width;
+}
+
+internal unsafe partial class Module7
+{
+    /// <summary>The host's current view.</summary>
+    internal static AcDbViewTableRecord CurrentView;
+
+    internal static Acad.ErrorStatus acedSetCurrentView(AcDbViewTableRecord* view)
+    {
+        CurrentView = *view;
+        return Acad.ErrorStatus.eOk;
+    }
+
+    internal static void irt(jc* array, int unused)
+    {
+        *array = new jc { Grow = 8 };
+    }
+
+    internal static void iry(qh* array, int unused)
+    {
+        *array = new qh { Grow = 8 };
+    }
+
+    /// <summary>Frees an AcArray-shaped holder's elements and empties it.</summary>
+    private static void FreeArray(jc* array)
+    {
+        delete(array->Data);
+        array->Data = null;
+        array->Physical = array->Logical = 0;
+    }
+
+    internal static void iru(jc* array, int unused) => FreeArray(array);
+
+    internal static void irv(qg* array, int unused) => FreeArray((jc*)array);
+
+    internal static void irz(qh* array, int unused) => FreeArray((jc*)array);
+
+    internal static void iyb(qf* array, int unused) => FreeArray((jc*)array);
+
+    /// <summary>Replaces the elements of array with a copy of those of source (32 bytes each).</summary>
+    internal static void irw(qg* array, qg* source)
+    {
+        FreeArray((jc*)array);
+        ulong bytes = (ulong)source->Physical * 32ul;
+        array->Data = @new(bytes);
+        memmove(array->Data, source->Data, bytes);
+        array->Physical = array->Logical = source->Physical;
+    }
+
+    internal static void imm(AcDMMXMLAttribute* attribute)
+    {
+        delete(attribute->Name);
+        delete(attribute->Value);
+        attribute->Name = attribute->Value = null;
+    }
+
+    internal static void imx(AcDMMEPlotProperty* property)
+    {
+        delete(property->Name);
+        delete(property->Value);
+        property->Name = property->Value = null;
+    }
+
+    internal static void ixo(acc* pointer)
+    {
+        pointer->Table = null;
+    }
+
+    /// <summary>The record of that name (any case), or eKeyNotFound.</summary>
+    internal static Acad.ErrorStatus ixr(AcDbSymbolTable* table, char* name, AcDbViewportTableRecord** record, AcDb.OpenMode openMode, bool openErased)
+    {
+        for (int i = 0; i < table->Count; i++)
+        {
+            if (new string(table->Records[i].Name).Equals(new string(name), System.StringComparison.OrdinalIgnoreCase))
+            {
+                *record = (AcDbViewportTableRecord*)&table->Records[i];
+                return Acad.ErrorStatus.eOk;
+            }
+        }
+        return Acad.ErrorStatus.eKeyNotFound;
+    }
+
+    /// <summary>Appends the entity to the block, growing its list.</summary>
+    internal static void AppendEntity(AcDbBlockTableRecord* block, AcDbEntity* entity)
+    {
+        if (block->Count == block->Capacity)
+        {
+            block->Capacity = System.Math.Max(8, block->Capacity * 2);
+            AcDbEntity** grown = (AcDbEntity**)@new((ulong)(block->Capacity * sizeof(AcDbEntity*)));
+            memmove(grown, block->Entities, (ulong)(block->Count * sizeof(AcDbEntity*)));
+            delete(block->Entities);
+            block->Entities = grown;
+        }
+        block->Entities[block->Count++] = entity;
+    }
+}
