@@ -53,7 +53,7 @@ internal unsafe struct AcRxClass
     internal AcRxClass* Parent;
 }
 
-// AcArray-shaped holders: the elements, the count in use, the count allocated and the growth step.
+// AcArray-shaped holders: the elements, the count allocated, the count in use and the growth step.
 internal unsafe struct jc { internal void* Data; internal int Physical; internal int Logical; internal int Grow; }
 internal unsafe struct qg { internal void* Data; internal int Physical; internal int Logical; internal int Grow; }
 internal unsafe struct qh { internal void* Data; internal int Physical; internal int Logical; internal int Grow; }
@@ -252,10 +252,10 @@ internal unsafe partial class Module7
     internal static void irw(qg* array, qg* source)
     {
         FreeArray((jc*)array);
-        ulong bytes = (ulong)source->Physical * 32ul;
+        ulong bytes = (ulong)source->Logical * 32ul;
         array->Data = @new(bytes);
         memmove(array->Data, source->Data, bytes);
-        array->Physical = array->Logical = source->Physical;
+        array->Physical = array->Logical = source->Logical;
     }
 
     internal static void imm(AcDMMXMLAttribute* attribute)

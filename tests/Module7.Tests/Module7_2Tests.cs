@@ -185,7 +185,7 @@ public unsafe class Module7_2Tests
 		jc ws;
 		qh pp;
 		Assert.True(ConstructWideStringArray(&ws) == &ws && ws.Grow == 8 && ConstructPlotPropertyArray(&pp) == &pp && pp.Grow == 8);
-		ws = new jc { Data = @new(48), Physical = 2 };
+		ws = new jc { Data = @new(48), Logical = 2 };
 		pp.Data = @new(64);
 		Assert.True(WideStringArrayAt(&ws, 1) == (byte*)ws.Data + 24);
 		ClearWideStringArray(&ws);
@@ -194,7 +194,7 @@ public unsafe class Module7_2Tests
 		AcDMMXMLAttribute* items = (AcDMMXMLAttribute*)@new(64);
 		items[1].Name = (char*)@new(2);
 		items[1].Value = (char*)@new(2);
-		qg a = new qg { Data = items, Physical = 2 }, b = default;
+		qg a = new qg { Data = items, Physical = 4, Logical = 2 }, b = default;
 		Assert.True(AssignAttributeArray(&a, &a) == &a && a.Data == items && AssignAttributeArray(&b, &a) == &b && b.Data != items && ((AcDMMXMLAttribute*)b.Data)[1].Name == items[1].Name);
 		Assert.True(DeleteXmlAttribute(&items[1], 0) == &items[1] && items[1].Name == null && items[1].Value == null);
 		AcDMMEPlotProperty* pr = (AcDMMEPlotProperty*)@new(64);
