@@ -407,13 +407,13 @@ internal unsafe partial class Module7
 	}
 
 	/// <summary>
-	/// Unlike the constructors that guard with try/finally, nothing is released here if nhq fails.
+	/// Unlike the constructors that guard with try/finally, nothing is released here if joj fails.
 	/// </summary>
 	private static unsafe void ConstructItemIfPresent(aey* self, CSavXml.XmlItem* _Ptr, CSavXml.XmlItem* source)
 	{
 		if (_Ptr != null)
 		{
-			nhq(_Ptr, source);
+			joj(_Ptr, source);
 		}
 	}
 
@@ -571,7 +571,7 @@ internal unsafe partial class Module7
 	{
 		if (_Ptr != null)
 		{
-			nhq(_Ptr, source);
+			joj(_Ptr, source);
 		}
 	}
 
@@ -642,7 +642,7 @@ internal unsafe partial class Module7
 	{
 		if (_Ptr != null)
 		{
-			nhq(_Ptr, source);
+			joj(_Ptr, source);
 		}
 	}
 

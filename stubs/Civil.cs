@@ -50,7 +50,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         }
     }
 
-    internal class DBObject
+    internal partial class DBObject
     {
         internal ObjectId ObjectId { get; set; }
     }
@@ -160,7 +160,7 @@ namespace Autodesk.Civil.ApplicationServices
     }
 
     /// <summary>The civil side of a drawing: its surfaces, corridors and assemblies.</summary>
-    internal class CivilDocument
+    internal partial class CivilDocument
     {
         private readonly Database database;
 
@@ -187,5 +187,117 @@ namespace Autodesk.Civil.ApplicationServices
             }
             return ids;
         }
+    }
+}
+
+namespace Autodesk.AutoCAD.DatabaseServices
+{
+    internal partial class DBObject
+    {
+        internal bool IsWriteEnabled { get; private set; }
+
+        internal void UpgradeOpen() => IsWriteEnabled = true;
+
+        internal void DowngradeOpen() => IsWriteEnabled = false;
+    }
+}
+
+namespace Autodesk.Civil.DatabaseServices
+{
+    /// <summary>The alignment types, by number.</summary>
+    internal enum AlignmentType { }
+
+    internal class Alignment : Entity
+    {
+        internal AlignmentType AlignmentType { get; set; }
+    }
+}
+
+namespace Autodesk.Civil.DatabaseServices.Styles
+{
+    /// <summary>The parts of an alignment's display, by number.</summary>
+    internal enum AlignmentDisplayStyleType { }
+
+    internal class DisplayStyle
+    {
+        internal bool Visible { get; set; }
+    }
+
+    internal class AlignmentStyle : Entity
+    {
+        private readonly Dictionary<(bool, AlignmentDisplayStyleType), DisplayStyle> display = new Dictionary<(bool, AlignmentDisplayStyleType), DisplayStyle>();
+
+        internal bool EnableRadiusSnap { get; set; }
+
+        internal DisplayStyle GetDisplayStyleModel(AlignmentDisplayStyleType type) => Display(false, type);
+
+        internal DisplayStyle GetDisplayStylePlan(AlignmentDisplayStyleType type) => Display(true, type);
+
+        private DisplayStyle Display(bool plan, AlignmentDisplayStyleType type)
+        {
+            if (!display.TryGetValue((plan, type), out DisplayStyle style))
+            {
+                display[(plan, type)] = style = new DisplayStyle();
+            }
+            return style;
+        }
+    }
+
+    /// <summary>A drawing's alignment styles, by name; a missing name throws ArgumentException.</summary>
+    internal class AlignmentStyleCollection
+    {
+        private readonly Database database;
+
+        internal AlignmentStyleCollection(Database database)
+        {
+            this.database = database;
+        }
+
+        internal ObjectId this[string name] => database.Objects.OfType<AlignmentStyle>().FirstOrDefault(s => s.Name == name)?.ObjectId
+            ?? throw new ArgumentException("No alignment style has this name.", nameof(name));
+
+        internal ObjectId Add(string name) => database.Add(new AlignmentStyle { Name = name });
+    }
+}
+
+namespace Autodesk.Civil.ApplicationServices
+{
+    internal partial class CivilDocument
+    {
+        private CivilStyles styles;
+
+        internal CivilStyles Styles => styles ??= new CivilStyles(database);
+    }
+
+    internal class CivilStyles
+    {
+        internal CivilStyles(Database database)
+        {
+            AlignmentStyles = new Autodesk.Civil.DatabaseServices.Styles.AlignmentStyleCollection(database);
+        }
+
+        internal Autodesk.Civil.DatabaseServices.Styles.AlignmentStyleCollection AlignmentStyles { get; }
+
+        internal LabelStyles LabelStyles { get; } = new LabelStyles();
+    }
+
+    internal class LabelStyles
+    {
+        internal DefaultLabelStyle DefaultLabelStyle { get; } = new DefaultLabelStyle();
+    }
+
+    internal class DefaultLabelStyle
+    {
+        internal LabelDefaults Label { get; } = new LabelDefaults();
+    }
+
+    internal class LabelDefaults
+    {
+        internal Setting<bool> Visibility { get; } = new Setting<bool> { Value = true };
+    }
+
+    internal class Setting<T>
+    {
+        internal T Value { get; set; }
     }
 }

@@ -219,4 +219,99 @@ internal unsafe partial class Module7
         lstrcpyW(d, source);
         return destination;
     }
+
+    /// <summary>Assigns count chars of right from pos (as many as there are).</summary>
+    internal static std.jw* jkv(std.jw* self, std.jw* right, ulong pos, ulong count)
+    {
+        ulong n = Math.Min(count, right->Size - Math.Min(pos, right->Size));
+        char* chars = (char*)@new((n + 1) * 2);
+        Buffer.MemoryCopy(right->Ptr + pos, chars, n * 2, n * 2);
+        jmr(self, true, 0);
+        self->Ptr = chars;
+        self->Size = self->Res = n;
+        return self;
+    }
+
+    internal static void jmr(std.jw* self, bool built, ulong size)
+    {
+        delete(self->Ptr);
+        *self = default;
+    }
+
+    internal static void jus(std.jw* self, std.jw* right)
+    {
+        *self = *right;
+        *right = default;
+    }
+
+    internal static void jqb(std.aev* self)
+    {
+        for (CSavXml.XmlItem* item = (CSavXml.XmlItem*)self->First; item < self->Last; item++)
+        {
+            joo(item);
+        }
+        delete(self->First);
+        *self = default;
+    }
+
+    /// <summary>Inserts a copy of val before where, growing the vector, and points result at it.</summary>
+    internal static void jro(std.aev* self, std.aen* result, std.aeo where, CSavXml.XmlItem* val)
+    {
+        CSavXml.XmlItem copy;
+        joj(&copy, val);
+        CSavXml.XmlItem* first = (CSavXml.XmlItem*)self->First;
+        long count = (CSavXml.XmlItem*)self->Last - first, at = (CSavXml.XmlItem*)where.Ptr - first;
+        if (self->Last == self->End)
+        {
+            long room = Math.Max(1, count * 2);
+            CSavXml.XmlItem* grown = (CSavXml.XmlItem*)igq((ulong)room, 80, true);
+            memmove(grown, first, (ulong)count * 80);
+            delete(first);
+            self->First = first = grown;
+            self->End = grown + room;
+        }
+        memmove(first + at + 1, first + at, (ulong)(count - at) * 80);
+        first[at] = copy;
+        self->Last = first + count + 1;
+        result->Ptr = first + at;
+    }
+
+    internal static CSavXml.XmlItem* jtl(CSavXml.XmlItem* first, CSavXml.XmlItem* last, CSavXml.XmlItem* dest, std.aey* al)
+    {
+        for (; first < last; first++, dest++)
+        {
+            joj(dest, first);
+        }
+        return dest;
+    }
+
+    internal static char* kce(ATL.ex* self) => self->Data;
+
+    internal static int jvh(AcString* self, char* text) => string.CompareOrdinal(new string(self->Data), new string(text));
+
+    /// <summary>Opens a text file for reading; null when it cannot be opened.</summary>
+    internal static _iobuf* _wfopen(char* name, char* mode)
+    {
+        System.IO.TextReader reader;
+        try
+        {
+            reader = System.IO.File.OpenText(new string(name));
+        }
+        catch (Exception)
+        {
+            return null;
+        }
+        _iobuf* file = (_iobuf*)@new((ulong)sizeof(_iobuf));
+        file->Reader = GCHandle.ToIntPtr(GCHandle.Alloc(reader));
+        return file;
+    }
+
+    internal static int fclose(_iobuf* file)
+    {
+        GCHandle handle = GCHandle.FromIntPtr(file->Reader);
+        ((System.IO.TextReader)handle.Target).Dispose();
+        handle.Free();
+        delete(file);
+        return 0;
+    }
 }

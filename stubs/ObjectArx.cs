@@ -201,3 +201,81 @@ internal struct CAcExtensionModule { }
 internal struct CRuntimeClass { }
 internal struct COleObjectFactory { }
 internal struct CSimpleList { }
+
+/// <summary>A polyline of the drawing, as the host's entity pick finds it.</summary>
+internal class DrawingPolyline : Autodesk.AutoCAD.DatabaseServices.DBObject
+{
+    internal sPoint[] Vertices;
+}
+
+/// <summary>A block reference of the drawing: the name of its block.</summary>
+internal class DrawingBlockReference : Autodesk.AutoCAD.DatabaseServices.DBObject
+{
+    internal string Name;
+}
+
+internal unsafe partial class Module7
+{
+    /// <summary>The prompt status codes: a reply, an empty reply, the end of input.</summary>
+    internal const int RTNORM = 5100, RTNONE = 5000, RTCAN = -5002;
+
+    /// <summary>The host's open undo groups, its display updates and its temporary graphics.</summary>
+    internal static int OpenUndoGroups, DisplayUpdates, TempGraphics;
+
+    private static string lastReply = "";
+
+    internal static int acedGetKword(char* prompt, char* buf, ulong len) => ReadReply(prompt, buf, len, true);
+
+    internal static int acedGetString(int cronly, char* prompt, char* buf, ulong len) => ReadReply(prompt, buf, len, cronly == 0);
+
+    /// <summary>The last reply again.</summary>
+    internal static int acedGetInput(char* buf, ulong len) => CopyReply(lastReply, buf, len);
+
+    /// <summary>Writes the prompt and reads a reply line, which ends at its first space when asked.</summary>
+    private static int ReadReply(char* prompt, char* buf, ulong len, bool toSpace)
+    {
+        System.Console.Write(new string(prompt));
+        string reply = System.Console.In.ReadLine()?.Trim();
+        if (reply == null)
+        {
+            *buf = '\0';
+            return RTCAN;
+        }
+        lastReply = toSpace ? reply.Split(' ')[0] : reply;
+        return CopyReply(lastReply, buf, len);
+    }
+
+    private static int CopyReply(string reply, char* buf, ulong len)
+    {
+        int n = (int)System.Math.Min((ulong)reply.Length, len - 1);
+        for (int k = 0; k < n; k++)
+        {
+            buf[k] = reply[k];
+        }
+        buf[n] = '\0';
+        return n == 0 ? RTNONE : RTNORM;
+    }
+
+    /// <summary>Mode 0 on no entity redraws the whole view, which clears the temporary graphics.</summary>
+    internal static int acedRedraw(long* ent, int mode)
+    {
+        if (ent == null && mode == 0)
+        {
+            TempGraphics = 0;
+        }
+        return RTNORM;
+    }
+
+    internal static void BeginHostUndoGroup() => OpenUndoGroups++;
+
+    internal static void EndHostUndoGroup() => OpenUndoGroups--;
+
+    internal static void UpdateHostDisplay() => DisplayUpdates++;
+
+    /// <summary>The host's entity pick: the drawing object whose handle (its id in hex) the text is, or null.</summary>
+    internal static Autodesk.AutoCAD.DatabaseServices.DBObject PickEntity(char* handle)
+    {
+        long.TryParse(new string(handle), System.Globalization.NumberStyles.HexNumber, null, out long id);
+        return System.Linq.Enumerable.FirstOrDefault(Autodesk.AutoCAD.DatabaseServices.HostApplicationServices.WorkingDatabase.Objects, o => (long)o.ObjectId.Value == id);
+    }
+}

@@ -250,7 +250,7 @@ public unsafe class Module7Tests
     [Fact]
     public void AnalyticsCommandEndsAndShutdown()
     {
-        Module7.asa = Module7.StartDesktopAnalytics();
+        Module7.acrxEntryPoint(AcRx.AppMsgCode.kInitAppMsg, null);
         Assert.Equal(-1, Module7._impLogDesktopAnalyticsCommandEnd(-1));
         Assert.Equal(1, Module7._impLogDesktopAnalyticsCommandEnd(7));
         Assert.Equal(7, Module7.AnalyticsCommandEnds[^1]);
