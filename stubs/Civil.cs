@@ -53,6 +53,12 @@ namespace Autodesk.AutoCAD.DatabaseServices
     internal class DBObject
     {
         internal ObjectId ObjectId { get; set; }
+
+        internal bool IsWriteEnabled { get; private set; }
+
+        internal void UpgradeOpen() => IsWriteEnabled = true;
+
+        internal void DowngradeOpen() => IsWriteEnabled = false;
     }
 
     /// <summary>A drawing's objects, by id.</summary>
@@ -161,6 +167,14 @@ namespace Autodesk.Civil.DatabaseServices
     internal class Assembly : Entity
     {
     }
+
+    /// <summary>The alignment types, by number.</summary>
+    internal enum AlignmentType { }
+
+    internal class Alignment : Entity
+    {
+        internal AlignmentType AlignmentType { get; set; }
+    }
 }
 
 namespace Autodesk.Civil.ApplicationServices
@@ -174,6 +188,7 @@ namespace Autodesk.Civil.ApplicationServices
     internal class CivilDocument
     {
         private readonly Database database;
+        private CivilStyles styles;
 
         internal CivilDocument(Database database)
         {
@@ -183,6 +198,8 @@ namespace Autodesk.Civil.ApplicationServices
         internal ObjectIdCollection CorridorCollection => IdsOf<Corridor>();
 
         internal ObjectIdCollection AssemblyCollection => IdsOf<Assembly>();
+
+        internal CivilStyles Styles => styles ??= new CivilStyles(database);
 
         internal ObjectIdCollection GetSurfaceIds()
         {
@@ -198,5 +215,84 @@ namespace Autodesk.Civil.ApplicationServices
             }
             return ids;
         }
+    }
+
+    internal class CivilStyles
+    {
+        internal CivilStyles(Database database)
+        {
+            AlignmentStyles = new Autodesk.Civil.DatabaseServices.Styles.AlignmentStyleCollection(database);
+        }
+
+        internal Autodesk.Civil.DatabaseServices.Styles.AlignmentStyleCollection AlignmentStyles { get; }
+
+        internal LabelStyles LabelStyles { get; } = new LabelStyles();
+    }
+
+    internal class LabelStyles
+    {
+        internal DefaultLabelStyle DefaultLabelStyle { get; } = new DefaultLabelStyle();
+    }
+
+    internal class DefaultLabelStyle
+    {
+        internal LabelDefaults Label { get; } = new LabelDefaults();
+    }
+
+    internal class LabelDefaults
+    {
+        internal Setting<bool> Visibility { get; } = new Setting<bool> { Value = true };
+    }
+
+    internal class Setting<T>
+    {
+        internal T Value { get; set; }
+    }
+}
+
+namespace Autodesk.Civil.DatabaseServices.Styles
+{
+    /// <summary>The parts of an alignment's display, by number.</summary>
+    internal enum AlignmentDisplayStyleType { }
+
+    internal class DisplayStyle
+    {
+        internal bool Visible { get; set; }
+    }
+
+    internal class AlignmentStyle : Entity
+    {
+        private readonly Dictionary<(bool, AlignmentDisplayStyleType), DisplayStyle> display = new Dictionary<(bool, AlignmentDisplayStyleType), DisplayStyle>();
+
+        internal bool EnableRadiusSnap { get; set; }
+
+        internal DisplayStyle GetDisplayStyleModel(AlignmentDisplayStyleType type) => Display(false, type);
+
+        internal DisplayStyle GetDisplayStylePlan(AlignmentDisplayStyleType type) => Display(true, type);
+
+        private DisplayStyle Display(bool plan, AlignmentDisplayStyleType type)
+        {
+            if (!display.TryGetValue((plan, type), out DisplayStyle style))
+            {
+                display[(plan, type)] = style = new DisplayStyle();
+            }
+            return style;
+        }
+    }
+
+    /// <summary>A drawing's alignment styles, by name; a missing name throws ArgumentException.</summary>
+    internal class AlignmentStyleCollection
+    {
+        private readonly Database database;
+
+        internal AlignmentStyleCollection(Database database)
+        {
+            this.database = database;
+        }
+
+        internal ObjectId this[string name] => database.Objects.OfType<AlignmentStyle>().FirstOrDefault(s => s.Name == name)?.ObjectId
+            ?? throw new ArgumentException("No alignment style has this name.", nameof(name));
+
+        internal ObjectId Add(string name) => database.Add(new AlignmentStyle { Name = name });
     }
 }
