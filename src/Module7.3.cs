@@ -15,9 +15,9 @@ internal partial class Module7
     // Sizes are passed in bytes at 8 per pointer. For example, nBufLen 4 and nCount 3 give a
     // 32-byte destination and a 24-byte copy.
     if (bSameBuffer)
-      ixy((void*) pDest, nBufLen * 8UL, (void*) pSource, nCount * 8UL);
+      MoveMemoryChecked((void*) pDest, nBufLen * 8UL, (void*) pSource, nCount * 8UL);
     else
-      ixz((void*) pDest, nBufLen * 8UL, (void*) pSource, nCount * 8UL);
+      MoveMemoryChecked((void*) pDest, nBufLen * 8UL, (void*) pSource, nCount * 8UL);
   }
 
   internal static unsafe AcUniqueString** ForwardUniqueString(AcUniqueString** _Arg) => _Arg;
@@ -35,7 +35,7 @@ internal partial class Module7
     if (bSameBuffer)
       MoveMemoryChecked((void*) pDest, nBufLen * 8UL, (void*) pSource, nCount * 8UL);
     else
-      iyo((void*) pDest, nBufLen * 8UL, (void*) pSource, nCount * 8UL);
+      MoveMemoryChecked((void*) pDest, nBufLen * 8UL, (void*) pSource, nCount * 8UL);
   }
 
   internal static unsafe void SkipPointerBufferCopy([MarshalAs(UnmanagedType.U1)] bool bSameBuffer, void** pDest, ulong nBufLen, void** pSource, ulong nCount)
@@ -135,9 +135,9 @@ internal partial class Module7
       {
         // The DXF name is tested before the class name at each level. Either match ends the
         // search.
-        if (DXFName != null && *DXFName != '\0' && Module7.kgl(RxClass) != null && Module7._wcsicmp(Module7.AcadCharToChar(Module7.kgl(RxClass), 0L), DXFName) == 0)
+        if (DXFName != null && *DXFName != '\0' && Module7.kgl(RxClass) != null && Module7._wcsicmp(Module7.AcadCharToChar(Module7.kgl(RxClass), null), DXFName) == 0)
           return 1;
-        if (Name != null && *Name != '\0' && Module7._wcsicmp(Module7.AcadCharToChar(Module7.kgk(RxClass), 0L), Name) == 0)
+        if (Name != null && *Name != '\0' && Module7._wcsicmp(Module7.AcadCharToChar(Module7.kgk(RxClass), null), Name) == 0)
           return 1;
         // Climbing stops when there is no parent or the parent is the class itself.
         if (Module7.kgj(RxClass) != null && (AcRxClass*) Module7.kgj(RxClass) != RxClass)
@@ -492,7 +492,7 @@ internal partial class Module7
     if (bSameBuffer)
       Module7.MoveObjectIdMemoryChecked((void*) pDest, nBufLen * 8UL, (void*) pSource, nCount * 8UL);
     else
-      Module7.jbs((void*) pDest, nBufLen * 8UL, (void*) pSource, nCount * 8UL);
+      Module7.MoveMemoryChecked((void*) pDest, nBufLen * 8UL, (void*) pSource, nCount * 8UL);
   }
 
   internal static unsafe Acad.ErrorStatus AddLayerTableRecord(AcDbLayerTable* self, AcDbLayerTableRecord* pRecord)

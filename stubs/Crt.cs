@@ -499,4 +499,118 @@ internal unsafe partial class Module7
         delete(file);
         return 0;
     }
+
+    internal static void izg(std.du* vector)
+    {
+        NativeMemory.Free(vector->First);
+        *vector = default;
+    }
+
+    internal static void jdn(std.acr* vector)
+    {
+        NativeMemory.Free(vector->First);
+        *vector = default;
+    }
+
+    /// <summary>Moves the waypoints first..last to dest and returns the end of the copy.</summary>
+    internal static WaypointAttribute* jbf(WaypointAttribute* first, WaypointAttribute* last, WaypointAttribute* dest, std.acg* allocator, std._General_ptr_iterator_tag tag, std._Any_tag anyTag)
+    {
+        ulong bytes = (ulong)((byte*)last - (byte*)first);
+        memmove(dest, first, bytes);
+        return (WaypointAttribute*)((byte*)dest + bytes);
+    }
+
+    internal static std.acp* jgj(std.acp* first, std.acp* last, std.acp* dest, std.acx* allocator)
+    {
+        ulong bytes = (ulong)((byte*)last - (byte*)first);
+        memmove(dest, first, bytes);
+        return (std.acp*)((byte*)dest + bytes);
+    }
+
+    internal static int _wcsicmp(char* left, char* right)
+    {
+        while (*left != '\0' && char.ToLowerInvariant(*left) == char.ToLowerInvariant(*right))
+        {
+            left++;
+            right++;
+        }
+        return char.ToLowerInvariant(*left) - char.ToLowerInvariant(*right);
+    }
+
+    private static char* wcstokNext;
+
+    /// <summary>
+    /// Splits text at any of the delimiter chars; a null text goes on from the context, and a null
+    /// context uses a static one.
+    /// </summary>
+    internal static char* wcstok(char* text, char* delimiters, char** context)
+    {
+        if (context == null)
+        {
+            fixed (char** next = &wcstokNext)
+            {
+                return wcstok(text, delimiters, next);
+            }
+        }
+        if (text == null)
+        {
+            text = *context;
+        }
+        while (text != null && *text != '\0' && IsDelimiter(*text, delimiters))
+        {
+            text++;
+        }
+        if (text == null || *text == '\0')
+        {
+            *context = text;
+            return null;
+        }
+        char* end = text;
+        while (*end != '\0' && !IsDelimiter(*end, delimiters))
+        {
+            end++;
+        }
+        if (*end != '\0')
+        {
+            *end++ = '\0';
+        }
+        *context = end;
+        return text;
+    }
+
+    private static bool IsDelimiter(char c, char* delimiters)
+    {
+        for (char* d = delimiters; *d != '\0'; d++)
+        {
+            if (*d == c)
+            {
+                return true;
+            }
+        }
+        return false;
+    }
+
+    internal static int DeleteFileW(char* fileName)
+    {
+        string path = new string(fileName);
+        if (!System.IO.File.Exists(path))
+        {
+            return 0;
+        }
+        System.IO.File.Delete(path);
+        return 1;
+    }
+
+    internal static int CopyFileW(char* existingFileName, char* newFileName, int failIfExists)
+    {
+        try
+        {
+            System.IO.File.Copy(new string(existingFileName), new string(newFileName), failIfExists == 0);
+            return 1;
+        }
+        catch (System.IO.IOException)
+        {
+            return 0;
+        }
+    }
 }

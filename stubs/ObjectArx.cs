@@ -1,6 +1,8 @@
 // Stand-in for the CAD host's native API (the aced…/acdb… calls, the AcDb…/AcRx… types and
 // AcArray): a plain stand-in over an in-memory drawing, so that the plug-in's code runs without
 // the host. Prompts write to Console.Out and read their reply from Console.In.
+using System;
+using System.Collections.Generic;
 using System.Runtime.InteropServices;
 
 namespace Acad
@@ -160,6 +162,19 @@ internal unsafe struct AcDbBlockTableRecord
     internal int Capacity;
 }
 
+/// <summary>The block table: its records hold their entities.</summary>
+internal unsafe struct AcDbBlockTable
+{
+    internal AcDbBlockTableRecord* Records;
+    internal int Count;
+    internal int Capacity;
+}
+
+internal unsafe struct AcDbDatabase
+{
+    internal AcDbLinetypeTable* LinetypeTable;
+}
+
 internal struct AcDbEntity
 {
     internal int Colour;
@@ -289,18 +304,15 @@ internal unsafe partial class Module7
         pointer->Table = null;
     }
 
-    /// <summary>The record of that name (any case), or eKeyNotFound.</summary>
     internal static Acad.ErrorStatus ixr(AcDbSymbolTable* table, char* name, AcDbViewportTableRecord** record, AcDb.OpenMode openMode, bool openErased)
     {
-        for (int i = 0; i < table->Count; i++)
+        AcDbSymbolTableRecord* found = FindSymbolTableRecord(table, name);
+        if (found == null)
         {
-            if (new string(table->Records[i].Name).Equals(new string(name), System.StringComparison.OrdinalIgnoreCase))
-            {
-                *record = (AcDbViewportTableRecord*)&table->Records[i];
-                return Acad.ErrorStatus.eOk;
-            }
+            return Acad.ErrorStatus.eKeyNotFound;
         }
-        return Acad.ErrorStatus.eKeyNotFound;
+        *record = (AcDbViewportTableRecord*)found;
+        return Acad.ErrorStatus.eOk;
     }
 
     /// <summary>Appends the entity to the block, growing its list.</summary>
@@ -372,5 +384,124 @@ internal unsafe partial class Module7
     {
         long.TryParse(new string(handle), System.Globalization.NumberStyles.HexNumber, null, out long id);
         return System.Linq.Enumerable.FirstOrDefault(Autodesk.AutoCAD.DatabaseServices.HostApplicationServices.WorkingDatabase.Objects, o => (long)o.ObjectId.Value == id);
+    }
+
+    /// <summary>The host's pick-first set: the ids of the objects picked before a command.</summary>
+    internal static readonly List<long> PickFirstSet = new List<long>();
+
+    private static HWND__* documentWindow;
+
+    internal static char* kgl(AcRxClass* rxClass)
+    {
+        return rxClass->DxfName;
+    }
+
+    internal static char* kgk(AcRxClass* rxClass)
+    {
+        return rxClass->Name;
+    }
+
+    internal static AcRxClass* kgj(AcRxClass* rxClass)
+    {
+        return rxClass->Parent;
+    }
+
+    internal static void iyl(qc* array, int unused) => FreeArray((jc*)array);
+
+    internal static void jbu(jb* array, int unused) => FreeArray((jc*)array);
+
+    internal static Acad.ErrorStatus iyr(AcDbSymbolTableIterator* iterator, AcDbSymbolTableRecord** record, AcDb.OpenMode mode, bool openErased)
+    {
+        if (iterator->Index >= iterator->Table->Count)
+        {
+            return Acad.ErrorStatus.eKeyNotFound;
+        }
+        *record = &iterator->Table->Records[iterator->Index];
+        return Acad.ErrorStatus.eOk;
+    }
+
+    /// <summary>The iterator of a block table: its Table is the AcDbBlockTable.</summary>
+    internal static Acad.ErrorStatus izb(AcDbSymbolTableIterator* iterator, AcDbBlockTableRecord** record, AcDb.OpenMode mode, bool openErased)
+    {
+        AcDbBlockTable* table = (AcDbBlockTable*)iterator->Table;
+        if (iterator->Index >= table->Count)
+        {
+            return Acad.ErrorStatus.eKeyNotFound;
+        }
+        *record = &table->Records[iterator->Index];
+        return Acad.ErrorStatus.eOk;
+    }
+
+    internal static Acad.ErrorStatus jjl(AcDbSymbolTableIterator* iterator, AcDbLayerTableRecord** record, AcDb.OpenMode mode, bool openErased)
+    {
+        return iyr(iterator, (AcDbSymbolTableRecord**)record, mode, openErased);
+    }
+
+    /// <summary>The record of that name, matched case-insensitively, or null.</summary>
+    internal static AcDbSymbolTableRecord* FindSymbolTableRecord(AcDbSymbolTable* table, char* name)
+    {
+        for (int i = 0; i < table->Count; i++)
+        {
+            if (_wcsicmp(table->Records[i].Name, name) == 0)
+            {
+                return &table->Records[i];
+            }
+        }
+        return null;
+    }
+
+    internal static Acad.ErrorStatus kab(AcDbSymbolTable* table, char* name, AcDbObjectId* id, bool getErased)
+    {
+        AcDbSymbolTableRecord* record = FindSymbolTableRecord(table, name);
+        if (record == null)
+        {
+            return Acad.ErrorStatus.eKeyNotFound;
+        }
+        *id = record->Id;
+        return Acad.ErrorStatus.eOk;
+    }
+
+    internal static Acad.ErrorStatus kac(AcDbDatabase* database, AcDbLinetypeTable** table, AcDb.OpenMode mode)
+    {
+        *table = database->LinetypeTable;
+        return Acad.ErrorStatus.eOk;
+    }
+
+    /// <summary>Adds a copy of the record, unless the table holds its name already.</summary>
+    internal static Acad.ErrorStatus kae(AcDbSymbolTable* table, AcDbSymbolTableRecord* record)
+    {
+        if (FindSymbolTableRecord(table, record->Name) != null)
+        {
+            return Acad.ErrorStatus.eDuplicateRecordName;
+        }
+        if (table->Count == table->Capacity)
+        {
+            table->Capacity += 8;
+            table->Records = (AcDbSymbolTableRecord*)NativeMemory.Realloc(table->Records, (nuint)(table->Capacity * sizeof(AcDbSymbolTableRecord)));
+        }
+        table->Records[table->Count++] = *record;
+        return Acad.ErrorStatus.eOk;
+    }
+
+    /// <summary>The plug-in only ever empties the pick-first set.</summary>
+    internal static int acedSSSetFirst(long* pickSet, long* unhighlight)
+    {
+        PickFirstSet.Clear();
+        return RTNORM;
+    }
+
+    internal static int acedPostCommandPrompt()
+    {
+        Console.Write("Command: ");
+        return RTNORM;
+    }
+
+    internal static HWND__* adsw_acadDocWnd()
+    {
+        if (documentWindow == null)
+        {
+            documentWindow = (HWND__*)@new((ulong)sizeof(HWND__));
+        }
+        return documentWindow;
     }
 }

@@ -242,10 +242,10 @@ public unsafe class Module7_2Tests
 	[Fact]
 	public void Plumbing()
 	{
-		sbyte* s = AllocateStringChars(null, 16), c = AllocateChars(null, 8);
+		sbyte* s = AllocateStringChars((std.my*)null, 16), c = AllocateChars((std.nl*)null, 8);
 		Assert.True(s != null && s[15] == 0 && c != null && c[7] == 0);
-		DeallocateChars(null, s, 16);
-		DeallocateChars(null, c, 8);
+		DeallocateChars((std.nl*)null, s, 16);
+		DeallocateChars((std.nl*)null, c, 8);
 		cls = false;
 		EnableDebugMessaging();
 		ATL.nv first;
