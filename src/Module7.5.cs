@@ -290,7 +290,7 @@ internal unsafe partial class Module7
                 string name = ((Entity)tr.GetObject(id, OpenMode.ForRead)).Name ?? "";
                 NamedCadObject* item = (NamedCadObject*)@new((ulong)sizeof(NamedCadObject));
                 item->ID.Id = (long)id.Value;
-                name.AsSpan(0, Math.Min(name.Length, 255)).CopyTo(new Span<char>(item->Name, 255));
+                CopyString(name, item->Name, 256);
                 AppendLListItem(list, &item->Header);
                 count++;
             }

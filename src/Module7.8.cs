@@ -8,8 +8,8 @@ internal unsafe partial class Module7
   /// </summary>
   internal static void jbm(WaypointAttribute* attribute, char* key, char* value)
   {
-    CopyTruncated(attribute->Key, 32, key);
-    CopyTruncated(attribute->Value, 256, value);
+    Module7.CopyString(new string(key), attribute->Key, 32);
+    Module7.CopyString(new string(value), attribute->Value, 256);
   }
 
   internal static void jbm(WaypointAttribute* attribute, char* key, long value) => jbm(attribute, key, (char*) value);
@@ -153,13 +153,5 @@ internal unsafe partial class Module7
       return 0;
     count = Module7.ReadReplyNumbers(reply->Chars, values, max);
     return 1;
-  }
-
-  private static void CopyTruncated(char* dest, int size, char* source)
-  {
-    int i = 0;
-    for (; i < size - 1 && source != null && source[i] != '\0'; i++)
-      dest[i] = source[i];
-    dest[i] = '\0';
   }
 }

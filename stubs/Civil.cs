@@ -26,8 +26,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
         }
 
         internal IntPtr Value { get; }
-
-        internal bool IsNull => Value == IntPtr.Zero;
     }
 
     internal class ObjectIdCollection : IEnumerable<ObjectId>
