@@ -38,12 +38,18 @@ internal unsafe partial class Module7
         return DistanceToLine3DSQRD(&start2D, &end2D, segment, &pt2D);
     }
 
-    /// <summary>
-    /// The squared distance from pt to the line through start and end. With segment nonzero it is
-    /// the distance to the nearest point of the segment, and a zero-length line gives the distance
-    /// to start.
-    /// </summary>
     internal static double DistanceToLine3DSQRD(sPoint* start, sPoint* end, int segment, sPoint* pt)
+    {
+        sPoint nearest;
+        return NearestPointOnLine(start, end, segment, pt, &nearest);
+    }
+
+    /// <summary>
+    /// Writes the point of the line through start and end nearest pt, and returns the squared
+    /// distance to it. With segment nonzero the point lies on the segment, and a zero-length line
+    /// gives start.
+    /// </summary>
+    internal static double NearestPointOnLine(sPoint* start, sPoint* end, int segment, sPoint* pt, sPoint* nearest)
     {
         double dx = end->x - start->x;
         double dy = end->y - start->y;
@@ -58,9 +64,12 @@ internal unsafe partial class Module7
                 t = Math.Clamp(t, 0d, 1d);
             }
         }
-        double ex = start->x + t * dx - pt->x;
-        double ey = start->y + t * dy - pt->y;
-        double ez = start->z + t * dz - pt->z;
+        nearest->x = start->x + t * dx;
+        nearest->y = start->y + t * dy;
+        nearest->z = start->z + t * dz;
+        double ex = nearest->x - pt->x;
+        double ey = nearest->y - pt->y;
+        double ez = nearest->z - pt->z;
         return ex * ex + ey * ey + ez * ez;
     }
 

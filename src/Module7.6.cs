@@ -93,12 +93,8 @@ internal unsafe partial class Module7
 		for (int i = 0; i < spline->Count; i++)
 		{
 			sPoint* a = &spline->Points[i];
-			sPoint* b = i + 1 < spline->Count ? a + 1 : a;
-			double dx = b->x - a->x, dy = b->y - a->y, dz = b->z - a->z;
-			double lengthSquared = dx * dx + dy * dy + dz * dz;
-			double t = lengthSquared > 0d ? Math.Clamp(((p->x - a->x) * dx + (p->y - a->y) * dy + (p->z - a->z) * dz) / lengthSquared, 0d, 1d) : 0d;
-			sPoint q = new sPoint { x = a->x + t * dx, y = a->y + t * dy, z = a->z + t * dz };
-			double distance = Math.Sqrt((q.x - p->x) * (q.x - p->x) + (q.y - p->y) * (q.y - p->y) + (q.z - p->z) * (q.z - p->z));
+			sPoint q;
+			double distance = Math.Sqrt(NearestPointOnLine(a, i + 1 < spline->Count ? a + 1 : a, 1, p, &q));
 			if (distance < least)
 			{
 				least = distance;

@@ -556,7 +556,7 @@ internal unsafe partial class Module7
         {
             text = *context;
         }
-        while (text != null && *text != '\0' && IsDelimiter(*text, delimiters))
+        while (text != null && *text != '\0' && Chars(delimiters).Contains(*text))
         {
             text++;
         }
@@ -566,7 +566,7 @@ internal unsafe partial class Module7
             return null;
         }
         char* end = text;
-        while (*end != '\0' && !IsDelimiter(*end, delimiters))
+        while (*end != '\0' && !Chars(delimiters).Contains(*end))
         {
             end++;
         }
@@ -578,17 +578,6 @@ internal unsafe partial class Module7
         return text;
     }
 
-    private static bool IsDelimiter(char c, char* delimiters)
-    {
-        for (char* d = delimiters; *d != '\0'; d++)
-        {
-            if (*d == c)
-            {
-                return true;
-            }
-        }
-        return false;
-    }
 
     internal static int DeleteFileW(char* fileName)
     {
