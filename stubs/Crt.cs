@@ -515,16 +515,20 @@ internal unsafe partial class Module7
     /// <summary>Moves the waypoints first..last to dest and returns the end of the copy.</summary>
     internal static WaypointAttribute* jbf(WaypointAttribute* first, WaypointAttribute* last, WaypointAttribute* dest, std.acg* allocator, std._General_ptr_iterator_tag tag, std._Any_tag anyTag)
     {
-        ulong bytes = (ulong)((byte*)last - (byte*)first);
-        memmove(dest, first, bytes);
-        return (WaypointAttribute*)((byte*)dest + bytes);
+        return (WaypointAttribute*)MoveRange(first, last, dest);
     }
 
     internal static std.acp* jgj(std.acp* first, std.acp* last, std.acp* dest, std.acx* allocator)
     {
+        return (std.acp*)MoveRange(first, last, dest);
+    }
+
+    /// <summary>Moves the bytes first..last to dest and returns the end of the copy.</summary>
+    private static byte* MoveRange(void* first, void* last, void* dest)
+    {
         ulong bytes = (ulong)((byte*)last - (byte*)first);
         memmove(dest, first, bytes);
-        return (std.acp*)((byte*)dest + bytes);
+        return (byte*)dest + bytes;
     }
 
     internal static int _wcsicmp(char* left, char* right)
@@ -577,7 +581,6 @@ internal unsafe partial class Module7
         *context = end;
         return text;
     }
-
 
     internal static int DeleteFileW(char* fileName)
     {

@@ -321,10 +321,7 @@ internal unsafe partial class Module7
         if (block->Count == block->Capacity)
         {
             block->Capacity = System.Math.Max(8, block->Capacity * 2);
-            AcDbEntity** grown = (AcDbEntity**)@new((ulong)(block->Capacity * sizeof(AcDbEntity*)));
-            memmove(grown, block->Entities, (ulong)(block->Count * sizeof(AcDbEntity*)));
-            delete(block->Entities);
-            block->Entities = grown;
+            block->Entities = (AcDbEntity**)NativeMemory.Realloc(block->Entities, (nuint)(block->Capacity * sizeof(AcDbEntity*)));
         }
         block->Entities[block->Count++] = entity;
     }
