@@ -101,7 +101,7 @@ static unsafe partial class Module7
 	{
 		// This only guards against positive overflow. A negative tRight cannot trip the check, so
 		// underflow past int.MinValue is not caught.
-		if (int.MaxValue - tLeft < tRight)
+		if (tLeft > 0 && int.MaxValue - tLeft < tRight)
 			return IntSafeArithmeticOverflow;
 		*ptResult = tLeft + tRight;
 		return 0;

@@ -170,13 +170,17 @@ internal unsafe partial class Module7
     }
 
     /// <summary>
-    /// Deep copy: dest's old vertices are freed and it gets a copy of each of source's.
+    /// Deep copy: dest's old vertices are freed and it gets a copy of each of source's. A copy onto itself changes nothing.
     /// </summary>
     internal static int hyk(DwgEntityPLine* dest, DwgEntityPLine* source)
     {
         if (dest == null || source == null)
         {
             return -1;
+        }
+        if (dest == source)
+        {
+            return 1;
         }
         FreeLListItems(&dest->PLine.Vertices);
         dest->ID = source->ID;

@@ -352,11 +352,18 @@ internal unsafe partial class Module7
             lines.Add("[" + new string(section) + "]");
             lines.Add(entry);
         }
-        System.IO.File.WriteAllLines(new string(file), lines);
+        try
+        {
+            System.IO.File.WriteAllLines(new string(file), lines);
+        }
+        catch (Exception ex) when (ex is System.IO.IOException || ex is UnauthorizedAccessException)
+        {
+            return 0;
+        }
         return 1;
     }
 
-    /// <summary>Names path/(first 3 of prefix)(hex number).TMP; with unique 0 it picks an unused number and creates the file.</summary>
+    /// <summary>Names path/(first 3 of prefix)(hex number).TMP; with unique 0 it picks an unused number and creates the file, or gives 0 when it cannot.</summary>
     internal static uint GetTempFileNameW(char* path, char* prefix, uint unique, char* tempFileName)
     {
         string start = new string(prefix), name;
@@ -370,9 +377,16 @@ internal unsafe partial class Module7
             name = System.IO.Path.Combine(new string(path), start[..Math.Min(3, start.Length)] + n.ToString("X") + ".TMP");
         }
         while (unique == 0u && System.IO.File.Exists(name));
-        if (unique == 0u)
+        try
         {
-            System.IO.File.Create(name).Dispose();
+            if (unique == 0u)
+            {
+                System.IO.File.Create(name).Dispose();
+            }
+        }
+        catch (Exception ex) when (ex is System.IO.IOException || ex is UnauthorizedAccessException)
+        {
+            return 0u;
         }
         CopyString(name, tempFileName, 260);
         return n;

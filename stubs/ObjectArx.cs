@@ -275,7 +275,7 @@ internal unsafe partial class Module7
 
     internal static void iyb(qf* array, int unused) => FreeArray((jc*)array);
 
-    /// <summary>Replaces the elements of array with a copy of those of source (32 bytes each).</summary>
+    /// <summary>Replaces the elements of array with a copy of those of source (32 bytes each), each with its own Name and Value.</summary>
     internal static void irw(qg* array, qg* source)
     {
         FreeArray((jc*)array);
@@ -283,6 +283,22 @@ internal unsafe partial class Module7
         array->Data = @new(bytes);
         memmove(array->Data, source->Data, bytes);
         array->Physical = array->Logical = source->Logical;
+        for (AcDMMXMLAttribute* item = (AcDMMXMLAttribute*)array->Data; item < (AcDMMXMLAttribute*)array->Data + array->Logical; item++)
+        {
+            item->Name = CopyOf(item->Name);
+            item->Value = CopyOf(item->Value);
+        }
+    }
+
+    /// <summary>A new copy of a string, or null for null.</summary>
+    private static char* CopyOf(char* text)
+    {
+        if (text == null)
+        {
+            return null;
+        }
+        ulong bytes = ((ulong)Chars(text).Length + 1ul) * 2ul;
+        return (char*)memmove(@new(bytes), text, bytes);
     }
 
     internal static void imm(AcDMMXMLAttribute* attribute)

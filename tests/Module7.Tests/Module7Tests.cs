@@ -160,6 +160,7 @@ public unsafe class Module7Tests
         Assert.Equal((41L, 3), (dest.ID.Id, Module7.CountListElements(&dest.PLine.Vertices)));
         sPLineVertex* copied = (sPLineVertex*)dest.PLine.Vertices.First->Next->Next;
         Assert.Equal((10d, 5d), (copied->Point.x, copied->Point.y));
+        Assert.Equal((1, 3), (Module7.CopyPLine(&dest, &dest), Module7.CountListElements(&dest.PLine.Vertices)));
         Assert.Equal(-1, Module7.CopyPLine(&dest, null));
         Assert.Equal(-1, Module7.CopyPLine(null, &source));
 

@@ -37,7 +37,7 @@ public unsafe class Module7_2Tests
 		Assert.Equal((0, 0ul, Overflow, 0ul), (ULongMultiply(&u, 0, 9), u, ULongMultiply(&u, ulong.MaxValue, 2), u));
 		int i = 1;
 		uint ui = 1;
-		Assert.Equal((Overflow, 1, 0, -3), (IntAdd(&i, int.MaxValue, 1), i, IntAdd(&i, 2, -5), i));
+		Assert.Equal((Overflow, 1, 0, -3, 0, -5), (IntAdd(&i, int.MaxValue, 1), i, IntAdd(&i, 2, -5), i, IntAdd(&i, -10, 5), i));
 		Assert.Equal((Overflow, 1u, 0, 3u), (UIntAdd(&ui, uint.MaxValue, 1), ui, UIntAdd(&ui, 1, 2), ui));
 		byte* s = stackalloc byte[] { 1, 2, 3 }, d = stackalloc byte[3];
 		Assert.Equal((16, 16, 0, 3, 0), (AlignUp(13, 8), AlignUp(16, 8), MemMoveSafe(d, 3, s, 3), (int)d[2], MemMoveSafe(null, 0, null, 0)));
@@ -71,7 +71,7 @@ public unsafe class Module7_2Tests
 		cFilePath path;
 		Assert.True(ConstructFilePath(&path, W(file)) == &path && S(path.Path) == file);
 		uint n = GetTempFileName(W(dir), W("vtxyz"), 0, line);
-		Assert.True(File.Exists(S(line)) && S(line) == Path.Combine(dir, "vtx" + n.ToString("X") + ".TMP"));
+		Assert.True(File.Exists(S(line)) && S(line) == Path.Combine(dir, "vtx" + n.ToString("X") + ".TMP") && GetTempFileName(W(none), W("v"), 0, line) == 0);
 		StringWriter output = new StringWriter();
 		Console.SetOut(output);
 		Assert.Equal((1, "T: Hi"), (MessageBox(null, W("Hi"), W("T"), 0), output.ToString().Trim()));
@@ -87,7 +87,7 @@ public unsafe class Module7_2Tests
 		Assert.Equal((8u, "00480069", "Key=00480069"), (GetPrivateProfileString(W("MAIN"), W("key"), W("d"), buf, 64, file), S(buf), File.ReadAllLines(ini)[4]));
 		Assert.Equal((42, 7, -1, 5u), (VTGetPrivateProfileInt(W("main"), W("n"), -1, file), VTGetPrivateProfileInt(W("Other"), W("N"), -1, file), VTGetPrivateProfileInt(W("Main"), W("X"), -1, file), GetPrivateProfileInt(W("No"), W("N"), 5, file)));
 		VTWritePrivateProfileString(W("New"), W("k"), W("v"), file);
-		Assert.Equal((4u, "0076"), (GetPrivateProfileString(W("new"), W("K"), null, buf, 64, file), S(buf)));
+		Assert.Equal((4u, "0076", 0), (GetPrivateProfileString(W("new"), W("K"), null, buf, 64, file), S(buf), VTWritePrivateProfileString(W("a"), W("k"), W("v"), W(ini + "x/a.ini"))));
 	}
 
 	[Fact]
@@ -192,11 +192,11 @@ public unsafe class Module7_2Tests
 		ClearPlotPropertyArray(&pp);
 		Assert.True(ws.Data == null && pp.Data == null);
 		AcDMMXMLAttribute* items = (AcDMMXMLAttribute*)@new(64);
-		items[1].Name = (char*)@new(2);
-		items[1].Value = (char*)@new(2);
+		items[1].Name = W("n");
+		items[1].Value = W("v");
 		qg a = new qg { Data = items, Physical = 4, Logical = 2 }, b = default;
-		Assert.True(AssignAttributeArray(&a, &a) == &a && a.Data == items && AssignAttributeArray(&b, &a) == &b && b.Data != items && ((AcDMMXMLAttribute*)b.Data)[1].Name == items[1].Name);
-		Assert.True(DeleteXmlAttribute(&items[1], 0) == &items[1] && items[1].Name == null && items[1].Value == null);
+		Assert.True(AssignAttributeArray(&a, &a) == &a && a.Data == items && AssignAttributeArray(&b, &a) == &b && b.Data != items && ((AcDMMXMLAttribute*)b.Data)[1].Name != items[1].Name);
+		Assert.True(DeleteXmlAttribute(&items[1], 0) == &items[1] && items[1].Name == null && items[1].Value == null && S(((AcDMMXMLAttribute*)b.Data)[1].Value) == "v");
 		AcDMMEPlotProperty* pr = (AcDMMEPlotProperty*)@new(64);
 		ATL.lf lf = new ATL.lf { Data = W("hello") };
 		ReleaseBuffer(&lf);
