@@ -9,21 +9,21 @@ internal unsafe partial class Module7
 
     internal static double RoundAngleTo90Degrees(double AngleIn)
     {
-        // The (int) cast truncates toward zero, so adding 0.5 rounds to the nearest step for
-        // non-negative input. For example, 100° gives 1.11 + 0.5 = 1.61, so 1 step, which is 90°.
-        int steps = (int)(0.5 + AngleIn * 180d / Math.PI / 90d);
+        // Adding 0.5 and flooring rounds to the nearest step for either sign. For example, 100°
+        // gives 1.11 + 0.5 = 1.61, so 1 step, which is 90°; -100° gives -0.61, so -1 step.
+        int steps = (int)Math.Floor(0.5 + AngleIn * 180d / Math.PI / 90d);
         return steps * 90d * Math.PI / 180d;
     }
 
     internal static double RoundAngleTo45Degrees(double AngleIn)
     {
-        int steps = (int)(0.5 + AngleIn * 180d / Math.PI / 45d);
+        int steps = (int)Math.Floor(0.5 + AngleIn * 180d / Math.PI / 45d);
         return steps * 45d * Math.PI / 180d;
     }
 
     internal static double RoundAngleTo30Degrees(double AngleIn)
     {
-        int steps = (int)(0.5 + AngleIn * 180d / Math.PI / 30d);
+        int steps = (int)Math.Floor(0.5 + AngleIn * 180d / Math.PI / 30d);
         return steps * 30d * Math.PI / 180d;
     }
 

@@ -35,6 +35,9 @@ public unsafe class Module7Tests
         Assert.Equal(90d * Deg, Module7.RoundAngleTo90Degrees(100d * Deg), 9);
         Assert.Equal(45d * Deg, Module7.RoundAngleTo45Degrees(50d * Deg), 9);
         Assert.Equal(60d * Deg, Module7.RoundAngleTo30Degrees(50d * Deg), 9);
+        Assert.Equal(-90d * Deg, Module7.RoundAngleTo90Degrees(-100d * Deg), 9);
+        Assert.Equal(-45d * Deg, Module7.RoundAngleTo45Degrees(-50d * Deg), 9);
+        Assert.Equal(-60d * Deg, Module7.RoundAngleTo30Degrees(-50d * Deg), 9);
         Assert.Equal(90d, Module7.R2WCB(0d), 9);
         Assert.Equal(270d, Module7.R2WCB(Math.PI), 9);
         Assert.Equal(0d, Module7.WCB2R(90d), 9);
