@@ -6,7 +6,7 @@ using Autodesk.AutoCAD.DatabaseServices;
 using Xunit;
 using static Module7;
 
-public unsafe class Module7_2Tests
+public unsafe class UtilitiesTests
 {
 	private const int Overflow = unchecked((int)0x80070216);
 

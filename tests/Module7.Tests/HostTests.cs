@@ -12,7 +12,7 @@ using std;
 using i;
 using Item = CSavXml.XmlItem;
 
-public unsafe class Module7_4Tests
+public unsafe class HostTests
 {
     private const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Static;
 

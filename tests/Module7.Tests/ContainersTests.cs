@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using Xunit;
 
-public unsafe class Module7_3Tests
+public unsafe class ContainersTests
 {
     private static PathHeader* DriveAndTakePath(int subCommand, double wheelbase, string replies, out int result)
     {
