@@ -27,7 +27,7 @@ internal unsafe partial class Module7
 		if (msg == AcRx.AppMsgCode.kInitAppMsg)
 		{
 			app = (CC3d181_ARXApp*)@new((ulong)sizeof(CC3d181_ARXApp));
-			asa = StartDesktopAnalytics();
+			DesktopAnalyticsSession = StartDesktopAnalytics();
 		}
 		AcRx.AppRetCode result = appMessageHandlers[(int)msg]((AcRxDbxApp*)app, pkt);
 		if (msg == AcRx.AppMsgCode.kUnloadAppMsg)

@@ -8,7 +8,7 @@ internal unsafe partial class Module7
     /// <summary>
     /// The analytics session handle, above 0 while a session is open.
     /// </summary>
-    internal static int asa;
+    internal static int DesktopAnalyticsSession;
 
     internal static void VectorEnd(sPoint* start, double length, double angle, sPoint* end)
     {
@@ -123,14 +123,14 @@ internal unsafe partial class Module7
         FreeLListItems(list);
     }
 
-    internal static cCorridorAlignment* hzn(cCorridorData* corridorData, CADObjectIdentifier* ID, DwgEntityPLine* alignment, int type)
+    internal static cCorridorAlignment* AddAlignment(cCorridorData* corridorData, CADObjectIdentifier* ID, DwgEntityPLine* alignment, int type)
     {
         if (!IsKnownType((uint)type) || alignment == null)
         {
             return null;
         }
         cCorridorAlignment* added = (cCorridorAlignment*)@new((ulong)sizeof(cCorridorAlignment));
-        hyz(added, ID, alignment, type);
+        SetAlignment(added, ID, alignment, type);
         AppendLListItem(&corridorData->Alignments, &added->Header);
         return added;
     }
@@ -138,33 +138,33 @@ internal unsafe partial class Module7
     /// <summary>
     /// Replaces the alignment's id and its copy of the polyline. A type of -1 keeps the type.
     /// </summary>
-    internal static void hyz(cCorridorAlignment* corridorAlignment, CADObjectIdentifier* ID, DwgEntityPLine* alignment, int type)
+    internal static void SetAlignment(cCorridorAlignment* corridorAlignment, CADObjectIdentifier* ID, DwgEntityPLine* alignment, int type)
     {
         if (ID != null)
         {
             corridorAlignment->ID = *ID;
         }
-        hyk(&corridorAlignment->Alignment, alignment);
+        DeepCopyPLine(&corridorAlignment->Alignment, alignment);
         if (type != -1)
         {
             corridorAlignment->Type = type;
         }
     }
 
-    internal static cBaseLine* hza(cCorridorAlignment* corridorAlignment, double start_distance, double end_distance)
+    internal static cBaseLine* SetBaseLineRange(cCorridorAlignment* corridorAlignment, double start_distance, double end_distance)
     {
         corridorAlignment->BaseLine.StartDistance = start_distance;
         corridorAlignment->BaseLine.EndDistance = end_distance;
         return &corridorAlignment->BaseLine;
     }
 
-    internal static void hys(cBaseLine* baseLine)
+    internal static void ClearBaseLineRange(cBaseLine* baseLine)
     {
         baseLine->StartDistance = 0d;
         baseLine->EndDistance = 0d;
     }
 
-    internal static void hym(cDalvirioPath* path)
+    internal static void FreePathPoints(cDalvirioPath* path)
     {
         FreeLListItems(&path->Points);
     }
@@ -172,7 +172,7 @@ internal unsafe partial class Module7
     /// <summary>
     /// Deep copy: dest's old vertices are freed and it gets a copy of each of source's. A copy onto itself changes nothing.
     /// </summary>
-    internal static int hyk(DwgEntityPLine* dest, DwgEntityPLine* source)
+    internal static int DeepCopyPLine(DwgEntityPLine* dest, DwgEntityPLine* source)
     {
         if (dest == null || source == null)
         {
@@ -197,7 +197,7 @@ internal unsafe partial class Module7
     /// <summary>
     /// Lane i lies between line i (nearside) and line i + 1 (offside).
     /// </summary>
-    internal static bool iaf(cFeatureLineArray* featureLines, uint lane_index, sPLine** offside_line, sPLine** nearside_line)
+    internal static bool GetLaneLines(cFeatureLineArray* featureLines, uint lane_index, sPLine** offside_line, sPLine** nearside_line)
     {
         if ((ulong)lane_index + 1ul >= featureLines->Count)
         {
@@ -211,7 +211,7 @@ internal unsafe partial class Module7
     /// <summary>
     /// The number of lines after the first whose offset is at or below the distance.
     /// </summary>
-    internal static uint iak(cFeatureLineArray* featureLines, double distance)
+    internal static uint LaneIndexAtDistance(cFeatureLineArray* featureLines, double distance)
     {
         uint lane = 0u;
         for (uint i = 1u; i < featureLines->Count; i++)

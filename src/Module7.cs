@@ -393,12 +393,12 @@ internal unsafe partial class Module7
 
     internal static void DestroyDalvirioPath(cDalvirioPath* path)
     {
-        hym(path);
+        FreePathPoints(path);
     }
 
     internal static void DestroyBaseLine(cBaseLine* baseLine)
     {
-        hys(baseLine);
+        ClearBaseLineRange(baseLine);
     }
 
     internal static bool IsKnownType(uint type)
@@ -411,26 +411,26 @@ internal unsafe partial class Module7
     {
         if (alignment != null)
         {
-            hyz(corridorAlignment, ID, alignment, -1);
+            SetAlignment(corridorAlignment, ID, alignment, -1);
         }
-        return hza(corridorAlignment, start_distance, end_distance);
+        return SetBaseLineRange(corridorAlignment, start_distance, end_distance);
     }
 
     internal static cCorridorAlignment* AddAlignmentWithRange(cCorridorData* corridorData, CADObjectIdentifier* ID, DwgEntityPLine* alignment, int type, double start_distance, double end_distance)
     {
-        cCorridorAlignment* added = hzn(corridorData, ID, alignment, type);
+        cCorridorAlignment* added = AddAlignment(corridorData, ID, alignment, type);
         // The range is set only when the add succeeded. Null is passed back to the caller
         // unchanged.
         if (added != null)
         {
-            hza(added, start_distance, end_distance);
+            SetBaseLineRange(added, start_distance, end_distance);
         }
         return added;
     }
 
     internal static int CopyPLine(DwgEntityPLine* dest, DwgEntityPLine* source)
     {
-        return hyk(dest, source);
+        return DeepCopyPLine(dest, source);
     }
 
     internal static bool GetPreviousLaneLines(cFeatureLineArray* featureLines, uint lane_index, sPLine** offside_line, sPLine** nearside_line)
@@ -439,14 +439,14 @@ internal unsafe partial class Module7
         // uint.MaxValue.
         if (lane_index > 0u)
         {
-            return iaf(featureLines, lane_index - 1u, offside_line, nearside_line);
+            return GetLaneLines(featureLines, lane_index - 1u, offside_line, nearside_line);
         }
         return false;
     }
 
     internal static uint LaneIndexAtPoint(cFeatureLineArray* featureLines, sPoint* base_point, sPoint* point)
     {
-        return iak(featureLines, Distance2D(base_point, point));
+        return LaneIndexAtDistance(featureLines, Distance2D(base_point, point));
     }
 
     internal static bool JoinsPLines()
@@ -483,11 +483,12 @@ internal unsafe partial class Module7
 
     internal static int _impShutdownDesktopAnalytics()
     {
-        // asa is set to -1 after shutdown, so a second call returns -1 without calling kap again.
-        if (asa > 0)
+        // DesktopAnalyticsSession is set to -1 after shutdown, so a second call returns -1
+        // without calling EndDesktopAnalytics again.
+        if (DesktopAnalyticsSession > 0)
         {
-            kap(asa);
-            asa = -1;
+            EndDesktopAnalytics(DesktopAnalyticsSession);
+            DesktopAnalyticsSession = -1;
             return 1;
         }
         return -1;
@@ -500,9 +501,9 @@ internal unsafe partial class Module7
         {
             return -1;
         }
-        if (asa > 0 && kar())
+        if (DesktopAnalyticsSession > 0 && IsDesktopAnalyticsRunning())
         {
-            kal(handler);
+            LogDesktopAnalyticsCommandEnd(handler);
             return 1;
         }
         return -1;

@@ -16,12 +16,12 @@ internal unsafe partial class Module7
         return analyticsSession;
     }
 
-    internal static bool kar()
+    internal static bool IsDesktopAnalyticsRunning()
     {
         return analyticsSession > 0;
     }
 
-    internal static void kap(int session)
+    internal static void EndDesktopAnalytics(int session)
     {
         if (session == analyticsSession)
         {
@@ -29,7 +29,7 @@ internal unsafe partial class Module7
         }
     }
 
-    internal static void kal(int handler)
+    internal static void LogDesktopAnalyticsCommandEnd(int handler)
     {
         AnalyticsCommandEnds.Add(handler);
     }

@@ -50,9 +50,9 @@ public unsafe class HostTests
         Assert.True(acrxEntryPoint(AcRx.AppMsgCode.kInitAppMsg, null) == 0);
         for (int msg = 2; msg <= 13; msg++)
         {
-            Assert.True(acrxEntryPoint((AcRx.AppMsgCode)msg, null) == 0 && asa > 0 && kar());
+            Assert.True(acrxEntryPoint((AcRx.AppMsgCode)msg, null) == 0 && DesktopAnalyticsSession > 0 && IsDesktopAnalyticsRunning());
         }
-        Assert.True(acrxEntryPoint(AcRx.AppMsgCode.kUnloadAppMsg, null) == 0 && asa == -1 && !kar());
+        Assert.True(acrxEntryPoint(AcRx.AppMsgCode.kUnloadAppMsg, null) == 0 && DesktopAnalyticsSession == -1 && !IsDesktopAnalyticsRunning());
     }
 
     [Fact]
