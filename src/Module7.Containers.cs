@@ -22,7 +22,7 @@ internal partial class Module7
 
   internal static unsafe AcUniqueString** ForwardUniqueString(AcUniqueString** _Arg) => _Arg;
 
-  internal static unsafe void ClearPointerArray(qc* self) => iyl(self, 0);
+  internal static unsafe void ClearPointerArray(qc* self) => ClearArray(self, 0);
 
   /// <summary>
   /// Copies nCount raw pointers into a buffer that holds nBufLen of them. When bSameBuffer is set,
@@ -158,7 +158,7 @@ internal partial class Module7
   /// The 576-byte element size here must match the size used by AllocateWaypoints, so that a block
   /// is released with the same byte count it was allocated with.
   /// </summary>
-  internal static unsafe void DeallocateWaypoints(std.acg* self, WaypointAttribute* _Ptr, ulong _Count) => Module7.igr((void*) _Ptr, _Count, 576UL);
+  internal static unsafe void DeallocateWaypoints(std.acg* self, WaypointAttribute* _Ptr, ulong _Count) => Module7.Deallocate((void*) _Ptr, _Count, 576UL);
 
   internal static unsafe WaypointAttribute** WaypointVectorFirst(std.dx* self) => (WaypointAttribute**) self;
 
@@ -176,7 +176,7 @@ internal partial class Module7
 
   internal static unsafe std.dy* WaypointVectorValue(std.dx* self) => (std.dy*) self;
 
-  internal static unsafe void DeallocateWaypointsViaTraits(std.aci* self, WaypointAttribute* _Ptr, ulong _Count) => Module7.igr((void*) _Ptr, _Count, 576UL);
+  internal static unsafe void DeallocateWaypointsViaTraits(std.aci* self, WaypointAttribute* _Ptr, ulong _Count) => Module7.Deallocate((void*) _Ptr, _Count, 576UL);
 
   internal static unsafe std.dy* WaypointPairValue(std.dz* self) => (std.dy*) self;
 
@@ -206,7 +206,7 @@ internal partial class Module7
   /// <summary>
   /// Allocates _Count elements of 576 bytes each.
   /// </summary>
-  internal static unsafe WaypointAttribute* AllocateWaypoints(std.acg* self, ulong _Count) => (WaypointAttribute*) Module7.igq(_Count, 576UL, true);
+  internal static unsafe WaypointAttribute* AllocateWaypoints(std.acg* self, ulong _Count) => (WaypointAttribute*) Module7.Allocate(_Count, 576UL, true);
 
   internal static unsafe std.acg* WaypointVectorAllocatorRef(std.dx* self) => (std.acg*) self;
 
@@ -214,7 +214,7 @@ internal partial class Module7
 
   internal static unsafe ulong WaypointTraitsMaxSize(std.aci* _Al) => 32025597350190193;
 
-  internal static unsafe WaypointAttribute* AllocateWaypointsViaTraits(std.aci* self, ulong _Count) => (WaypointAttribute*) Module7.igq(_Count, 576UL, true);
+  internal static unsafe WaypointAttribute* AllocateWaypointsViaTraits(std.aci* self, ulong _Count) => (WaypointAttribute*) Module7.Allocate(_Count, 576UL, true);
 
   internal static unsafe ulong WaypointTraitsAllocatorMaxSize(std.aci* self) => 32025597350190193;
 
@@ -435,7 +435,7 @@ internal partial class Module7
   {
   }
 
-  internal static unsafe void ClearObjectIdArray(jb* self) => Module7.jbu(self, 0);
+  internal static unsafe void ClearObjectIdArray(jb* self) => Module7.ClearArray(self, 0);
 
   internal static unsafe void SkipObjectIdBufferCopy(
     [MarshalAs(UnmanagedType.U1)] bool bSameBuffer,
@@ -620,7 +620,7 @@ internal partial class Module7
   /// <summary>
   /// Entries are 16 bytes, matching the allocation size and the 16-byte iterator step.
   /// </summary>
-  internal static unsafe void DeallocateEntries(std.acx* self, std.acp* _Ptr, ulong _Count) => Module7.igr((void*) _Ptr, _Count, 16UL);
+  internal static unsafe void DeallocateEntries(std.acx* self, std.acp* _Ptr, ulong _Count) => Module7.Deallocate((void*) _Ptr, _Count, 16UL);
 
   internal static unsafe std.acx* EntryVectorAllocator(std.acu* self) => (std.acx*) self;
 
@@ -634,7 +634,7 @@ internal partial class Module7
 
   internal static unsafe std.acx* EntryPairAllocator(std.acw* self) => (std.acx*) self;
 
-  internal static unsafe void DeallocateEntriesViaTraits(std.acz* self, std.acp* _Ptr, ulong _Count) => Module7.igr((void*) _Ptr, _Count, 16UL);
+  internal static unsafe void DeallocateEntriesViaTraits(std.acz* self, std.acp* _Ptr, ulong _Count) => Module7.Deallocate((void*) _Ptr, _Count, 16UL);
 
   internal static unsafe std.acp* ForwardEntryValue(std.acp* _Val) => _Val;
 
@@ -658,7 +658,7 @@ internal partial class Module7
 
   internal static unsafe ulong EntryAllocatorMaxSize(std.acx* self, std._Nil nil) => 1152921504606846975;
 
-  internal static unsafe std.acp* AllocateEntries(std.acx* self, ulong _Count) => (std.acp*) Module7.igq(_Count, 16UL, true);
+  internal static unsafe std.acp* AllocateEntries(std.acx* self, ulong _Count) => (std.acp*) Module7.Allocate(_Count, 16UL, true);
 
   internal static unsafe std.acp** EntryVectorData(std.acu* self) => (std.acp**) self;
 
@@ -670,7 +670,7 @@ internal partial class Module7
 
   internal static unsafe std.acv* EntryVectorStorage(std.acu* self) => (std.acv*) self;
 
-  internal static unsafe std.acp* AllocateEntriesViaTraits(std.acz* self, ulong _Count) => (std.acp*) Module7.igq(_Count, 16UL, true);
+  internal static unsafe std.acp* AllocateEntriesViaTraits(std.acz* self, ulong _Count) => (std.acp*) Module7.Allocate(_Count, 16UL, true);
 
   internal static unsafe std.acv* EntryPairStorage(std.acw* self) => (std.acv*) self;
 
@@ -965,9 +965,9 @@ internal partial class Module7
   /// <summary>
   /// _Count is in chars, at 2 bytes each.
   /// </summary>
-  internal static unsafe char* AllocateChars(std.nm* self, ulong _Count) => (char*) Module7.igq(_Count, 2UL, true);
+  internal static unsafe char* AllocateChars(std.nm* self, ulong _Count) => (char*) Module7.Allocate(_Count, 2UL, true);
 
-  internal static unsafe char* AllocateStringChars(std.ni* self, ulong _Count) => (char*) Module7.igq(_Count, 2UL, true);
+  internal static unsafe char* AllocateStringChars(std.ni* self, ulong _Count) => (char*) Module7.Allocate(_Count, 2UL, true);
 
   /// <summary>
   /// A null slot is skipped. Otherwise the slot gets a copy of the pointer in *source, not of the
@@ -1041,9 +1041,9 @@ internal partial class Module7
   /// <summary>
   /// The 2-byte element size must match AllocateChars.
   /// </summary>
-  internal static unsafe void DeallocateChars(std.nm* self, char* _Ptr, ulong _Count) => Module7.igr((void*) _Ptr, _Count, 2UL);
+  internal static unsafe void DeallocateChars(std.nm* self, char* _Ptr, ulong _Count) => Module7.Deallocate((void*) _Ptr, _Count, 2UL);
 
-  internal static unsafe void DeallocateStringChars(std.ni* self, char* _Ptr, ulong _Count) => Module7.igr((void*) _Ptr, _Count, 2UL);
+  internal static unsafe void DeallocateStringChars(std.ni* self, char* _Ptr, ulong _Count) => Module7.Deallocate((void*) _Ptr, _Count, 2UL);
 
   internal static unsafe std.ni* StringAllocatorRef(std.mr* self) => (std.ni*) self;
 

@@ -5,7 +5,7 @@ using Autodesk.AutoCAD.DatabaseServices;
 
 internal unsafe partial class Module7
 {
-	internal static bool cls;
+	internal static bool DebugMessaging;
 
 	private static char* formatStrings;
 	private static int nextFormatString;
@@ -87,7 +87,7 @@ internal unsafe partial class Module7
 		return true;
 	}
 
-	internal static double iui(cSpline* spline, sPoint* p, double nearness, sPoint* nearest)
+	internal static double DistanceToSpline(cSpline* spline, sPoint* p, double nearness, sPoint* nearest)
 	{
 		double least = double.MaxValue;
 		for (int i = 0; i < spline->Count; i++)
@@ -193,7 +193,7 @@ internal unsafe partial class Module7
 		}
 	}
 
-	internal static void ita(cFilePath* path, char* filepath)
+	internal static void SetFilePath(cFilePath* path, char* filepath)
 	{
 		CopyString(new string(filepath), path->Path, 260);
 	}

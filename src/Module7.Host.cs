@@ -236,7 +236,7 @@ internal unsafe partial class Module7
 	{
 		// The element size passed here must stay 80 so that it matches what was passed when the
 		// block was allocated.
-		igr(_Ptr, _Count, 80uL);
+		Deallocate(_Ptr, _Count, 80uL);
 	}
 
 	private static unsafe aex* GetStorageViewAlt(aew* self)
@@ -290,7 +290,7 @@ internal unsafe partial class Module7
 	/// </summary>
 	private static unsafe CSavXml.XmlItem* AllocateItems(aey* self, ulong _Count)
 	{
-		return (CSavXml.XmlItem*)igq(_Count, 80uL, true);
+		return (CSavXml.XmlItem*)Allocate(_Count, 80uL, true);
 	}
 
 	private static unsafe aey* GetAllocatorViewAlt(aew* self)
@@ -300,7 +300,7 @@ internal unsafe partial class Module7
 
 	private static unsafe void DeallocateItemsAlt(afc* self, CSavXml.XmlItem* _Ptr, ulong _Count)
 	{
-		igr(_Ptr, _Count, 80uL);
+		Deallocate(_Ptr, _Count, 80uL);
 	}
 
 	private static unsafe aet* InitConstStringIterator(aet* self, char* _Parg, _Container_base0* _Pstring)
@@ -321,7 +321,7 @@ internal unsafe partial class Module7
 
 	private static unsafe CSavXml.XmlItem* AllocateItemsAlt(afc* self, ulong _Count)
 	{
-		return (CSavXml.XmlItem*)igq(_Count, 80uL, true);
+		return (CSavXml.XmlItem*)Allocate(_Count, 80uL, true);
 	}
 
 	private static unsafe ulong GetAllocatorMaxSizeOf(afc* self)

@@ -16,7 +16,7 @@ static unsafe partial class Module7
 
 	internal static void DeallocateChars(std.nl* allocator, sbyte* _Ptr, ulong _Count)
 	{
-		igr((void*)_Ptr, _Count, 1ul);
+		Deallocate((void*)_Ptr, _Count, 1ul);
 	}
 
 	internal static std.nl* AssignAllocatorNl(std.nl* self, std.nl* other)
@@ -31,7 +31,7 @@ static unsafe partial class Module7
 
 	internal static sbyte* AllocateStringChars(std.my* self, ulong _Count)
 	{
-		return (sbyte*)igq(_Count, 1ul, true);
+		return (sbyte*)Allocate(_Count, 1ul, true);
 	}
 
 	internal static ulong AllocatorMaxSizeStatic(std.nl* _Al)
@@ -41,7 +41,7 @@ static unsafe partial class Module7
 
 	internal static sbyte* AllocateChars(std.nl* allocator, ulong _Count)
 	{
-		return (sbyte*)igq(_Count, 1ul, true);
+		return (sbyte*)Allocate(_Count, 1ul, true);
 	}
 
 	internal static ulong AllocatorMaxSize(std.nl* allocator)
@@ -109,7 +109,7 @@ static unsafe partial class Module7
 
 	internal static void ReleaseBuffer(ATL.lf* buffer)
 	{
-		ins(buffer);
+		UpdateBufferLength(buffer);
 	}
 
 	internal static int AlignUp(int n, uint nAlign)
@@ -129,7 +129,7 @@ static unsafe partial class Module7
 
 	internal static void ClearWideStringArray(jc* array)
 	{
-		iru(array, 0);
+		ClearArray(array, 0);
 	}
 
 	internal static AcDMMWideString* WideStringArrayAt(jc* array, int index)
@@ -141,26 +141,26 @@ static unsafe partial class Module7
 
 	internal static jc* ConstructWideStringArray(jc* array)
 	{
-		irt(array, 0);
+		InitArray(array, 0);
 		return array;
 	}
 
 	internal static void ClearAttributeArray(qg* array)
 	{
-		irv(array, 0);
+		ClearArray(array, 0);
 	}
 
 	internal static qg* AssignAttributeArray(qg* array, qg* source)
 	{
 		// Assigning an array to itself is skipped.
 		if (array != source)
-			irw(array, source);
+			CopyArray(array, source);
 		return array;
 	}
 
 	internal static void ClearPlotPropertyArray(qh* array)
 	{
-		irz(array, 0);
+		ClearArray(array, 0);
 	}
 
 	internal static AcDMMEPlotProperty* PlotPropertyArrayAt(qh* array, int index)
@@ -171,7 +171,7 @@ static unsafe partial class Module7
 
 	internal static qh* ConstructPlotPropertyArray(qh* array)
 	{
-		iry(array, 0);
+		InitArray(array, 0);
 		return array;
 	}
 
@@ -237,7 +237,7 @@ static unsafe partial class Module7
 
 	internal static void* DeleteXmlAttribute(AcDMMXMLAttribute* attribute, uint flags)
 	{
-		imm(attribute);
+		FreeXmlAttributeStrings(attribute);
 		// Bit 0 of flags asks for the memory to be freed after destruction as well.
 		if ((flags & 1u) != 0u)
 			delete((void*)attribute, 32ul);
@@ -246,7 +246,7 @@ static unsafe partial class Module7
 
 	internal static void* DeletePlotProperty(AcDMMEPlotProperty* property, uint flags)
 	{
-		imx(property);
+		FreePlotPropertyStrings(property);
 		if ((flags & 1u) != 0u)
 			delete((void*)property, 64ul);
 		return (void*)property;
@@ -301,7 +301,7 @@ static unsafe partial class Module7
 
 	internal static void EnableDebugMessaging()
 	{
-		cls = true;
+		DebugMessaging = true;
 	}
 
 	internal static int FileExists(char* FileName)
@@ -341,7 +341,7 @@ static unsafe partial class Module7
 
 	internal static cFilePath* ConstructFilePath(cFilePath* path, char* filepath)
 	{
-		ita(path, filepath);
+		SetFilePath(path, filepath);
 		return path;
 	}
 
@@ -638,7 +638,7 @@ static unsafe partial class Module7
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static bool SplinePointIsNear(cSpline* spline, sPoint* p1, sPoint* p2, double nearness)
 	{
-		return iui(spline, p1, nearness, p2) <= nearness;
+		return DistanceToSpline(spline, p1, nearness, p2) <= nearness;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
@@ -760,7 +760,7 @@ static unsafe partial class Module7
 		// the replacement equals the original, the loop never ends.
 		while (*Buffer != '\0' && OriginalChar != null && *OriginalChar != '\0' && ReplacementChar != null && *ReplacementChar != '\0')
 		{
-			char* found = ngk(Buffer, OriginalChar);
+			char* found = wcsstr(Buffer, OriginalChar);
 			if (found == null)
 				break;
 			*found = *ReplacementChar;
@@ -810,7 +810,7 @@ static unsafe partial class Module7
 
 	internal static char* wcspbrk(char* _String, char* _Control)
 	{
-		return ngw(_String, _Control);
+		return FindFirstOf(_String, _Control);
 	}
 
 	internal static int Add3dContoredRectangle(Path3DAnimateFuncData* md, int RGBColour, double x1In, double z1In, double x2In, double z2In)
@@ -820,7 +820,7 @@ static unsafe partial class Module7
 
 	internal static char* wcsrchr(char* _String, [MarshalAs(UnmanagedType.U2)] char _C)
 	{
-		return ngx(_String, _C);
+		return FindLastChar(_String, _C);
 	}
 
 	internal static uint GetTempFileName(char* lpPathName, char* lpPrefixString, uint uUnique, char* lpTempFileName)
@@ -895,20 +895,20 @@ static unsafe partial class Module7
 
 	internal static void DestroyGsKernelDescriptor(AcGsKernelDescriptor* descriptor)
 	{
-		iyb((qf*)descriptor, 0);
+		ClearArray((qf*)descriptor, 0);
 	}
 
 	internal static void ReleaseViewportTableHolder(acb* holder)
 	{
 		// Release is called only when the held pointer is not null.
 		if (*(long*)holder != 0L)
-			ixo((acc*)holder);
+			CloseViewportTable((acc*)holder);
 	}
 
 	internal static void ReleaseViewportTablePointer(acc* pointer)
 	{
 		if (*(long*)pointer != 0L)
-			ixo(pointer);
+			CloseViewportTable(pointer);
 	}
 
 	internal static AcDbViewportTable* GetViewportTable(acc* pointer)
@@ -923,17 +923,17 @@ static unsafe partial class Module7
 
 	internal static Acad.ErrorStatus GetViewportTableRecord(AcDbViewportTable* table, char* entryName, AcDbViewportTableRecord** pRec, AcDb.OpenMode openMode, [MarshalAs(UnmanagedType.U1)] bool openErasedRec)
 	{
-		return ixr((AcDbSymbolTable*)table, entryName, pRec, openMode, openErasedRec);
+		return GetViewportTableRecordAt((AcDbSymbolTable*)table, entryName, pRec, openMode, openErasedRec);
 	}
 
 	internal static void DestroyGiKernelDescriptor(AcGiKernelDescriptor* descriptor)
 	{
-		iyb((qf*)descriptor, 0);
+		ClearArray((qf*)descriptor, 0);
 	}
 
 	internal static void DestroyKernelDescriptor(qf* descriptor)
 	{
-		iyb(descriptor, 0);
+		ClearArray(descriptor, 0);
 	}
 
 	internal static void CopyUniqueStrings([MarshalAs(UnmanagedType.U1)] bool bSameBuffer, AcUniqueString** pDest, ulong nBufLen, AcUniqueString** pSource, ulong nCount)

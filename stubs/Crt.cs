@@ -168,12 +168,12 @@ internal unsafe partial class Module7
     {
     }
 
-    internal static void* igq(ulong count, ulong size, bool zero)
+    internal static void* Allocate(ulong count, ulong size, bool zero)
     {
         return @new(count * size);
     }
 
-    internal static void igr(void* p, ulong count, ulong size)
+    internal static void Deallocate(void* p, ulong count, ulong size)
     {
         NativeMemory.Free(p);
     }
@@ -231,25 +231,25 @@ internal unsafe partial class Module7
 
     private static ReadOnlySpan<char> Chars(char* text) => MemoryMarshal.CreateReadOnlySpanFromNullTerminated(text);
 
-    internal static char* ngk(char* text, char* find)
+    internal static char* wcsstr(char* text, char* find)
     {
         int i = Chars(text).IndexOf(Chars(find));
         return i < 0 ? null : text + i;
     }
 
-    internal static char* ngw(char* text, char* set)
+    internal static char* FindFirstOf(char* text, char* set)
     {
         int i = Chars(text).IndexOfAny(Chars(set));
         return i < 0 ? null : text + i;
     }
 
-    internal static char* ngx(char* text, char c)
+    internal static char* FindLastChar(char* text, char c)
     {
         int i = c == '\0' ? Chars(text).Length : Chars(text).LastIndexOf(c);
         return i < 0 ? null : text + i;
     }
 
-    internal static void ins(ATL.lf* buffer)
+    internal static void UpdateBufferLength(ATL.lf* buffer)
     {
         buffer->Length = Chars(buffer->Data).Length;
     }
@@ -463,7 +463,7 @@ internal unsafe partial class Module7
         if (self->Last == self->End)
         {
             long room = Math.Max(1, count * 2);
-            CSavXml.XmlItem* grown = (CSavXml.XmlItem*)igq((ulong)room, 80, true);
+            CSavXml.XmlItem* grown = (CSavXml.XmlItem*)Allocate((ulong)room, 80, true);
             memmove(grown, first, (ulong)count * 80);
             delete(first);
             self->First = first = grown;

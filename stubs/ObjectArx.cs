@@ -249,12 +249,12 @@ internal unsafe partial class Module7
         return Acad.ErrorStatus.eOk;
     }
 
-    internal static void irt(jc* array, int unused)
+    internal static void InitArray(jc* array, int unused)
     {
         *array = new jc { Grow = 8 };
     }
 
-    internal static void iry(qh* array, int unused)
+    internal static void InitArray(qh* array, int unused)
     {
         *array = new qh { Grow = 8 };
     }
@@ -267,16 +267,16 @@ internal unsafe partial class Module7
         array->Physical = array->Logical = 0;
     }
 
-    internal static void iru(jc* array, int unused) => FreeArray(array);
+    internal static void ClearArray(jc* array, int unused) => FreeArray(array);
 
-    internal static void irv(qg* array, int unused) => FreeArray((jc*)array);
+    internal static void ClearArray(qg* array, int unused) => FreeArray((jc*)array);
 
-    internal static void irz(qh* array, int unused) => FreeArray((jc*)array);
+    internal static void ClearArray(qh* array, int unused) => FreeArray((jc*)array);
 
-    internal static void iyb(qf* array, int unused) => FreeArray((jc*)array);
+    internal static void ClearArray(qf* array, int unused) => FreeArray((jc*)array);
 
     /// <summary>Replaces the elements of array with a copy of those of source (32 bytes each), each with its own Name and Value.</summary>
-    internal static void irw(qg* array, qg* source)
+    internal static void CopyArray(qg* array, qg* source)
     {
         FreeArray((jc*)array);
         ulong bytes = (ulong)source->Logical * 32ul;
@@ -301,26 +301,26 @@ internal unsafe partial class Module7
         return (char*)memmove(@new(bytes), text, bytes);
     }
 
-    internal static void imm(AcDMMXMLAttribute* attribute)
+    internal static void FreeXmlAttributeStrings(AcDMMXMLAttribute* attribute)
     {
         delete(attribute->Name);
         delete(attribute->Value);
         attribute->Name = attribute->Value = null;
     }
 
-    internal static void imx(AcDMMEPlotProperty* property)
+    internal static void FreePlotPropertyStrings(AcDMMEPlotProperty* property)
     {
         delete(property->Name);
         delete(property->Value);
         property->Name = property->Value = null;
     }
 
-    internal static void ixo(acc* pointer)
+    internal static void CloseViewportTable(acc* pointer)
     {
         pointer->Table = null;
     }
 
-    internal static Acad.ErrorStatus ixr(AcDbSymbolTable* table, char* name, AcDbViewportTableRecord** record, AcDb.OpenMode openMode, bool openErased)
+    internal static Acad.ErrorStatus GetViewportTableRecordAt(AcDbSymbolTable* table, char* name, AcDbViewportTableRecord** record, AcDb.OpenMode openMode, bool openErased)
     {
         AcDbSymbolTableRecord* found = FindSymbolTableRecord(table, name);
         if (found == null)
@@ -419,9 +419,9 @@ internal unsafe partial class Module7
         return rxClass->Parent;
     }
 
-    internal static void iyl(qc* array, int unused) => FreeArray((jc*)array);
+    internal static void ClearArray(qc* array, int unused) => FreeArray((jc*)array);
 
-    internal static void jbu(jb* array, int unused) => FreeArray((jc*)array);
+    internal static void ClearArray(jb* array, int unused) => FreeArray((jc*)array);
 
     internal static Acad.ErrorStatus iyr(AcDbSymbolTableIterator* iterator, AcDbSymbolTableRecord** record, AcDb.OpenMode mode, bool openErased)
     {

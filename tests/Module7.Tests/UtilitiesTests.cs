@@ -246,10 +246,10 @@ public unsafe class UtilitiesTests
 		Assert.True(s != null && s[15] == 0 && c != null && c[7] == 0);
 		DeallocateChars((std.nl*)null, s, 16);
 		DeallocateChars((std.nl*)null, c, 8);
-		cls = false;
+		DebugMessaging = false;
 		EnableDebugMessaging();
 		ATL.nv first;
 		ATL.pr last;
-		Assert.True(cls && InitTraceCategory1(&first, W("a")) == &first && InitTraceCategory23(&last, W("z")) == &last);
+		Assert.True(DebugMessaging && InitTraceCategory1(&first, W("a")) == &first && InitTraceCategory23(&last, W("z")) == &last);
 	}
 }
