@@ -78,7 +78,7 @@ internal partial class Module7
 
   internal static unsafe Acad.ErrorStatus GetSymbolTableRecord(AcDbSymbolTableIterator* self, AcDbSymbolTableRecord** pRecord, AcDb.OpenMode openMode, [MarshalAs(UnmanagedType.U1)] bool openErasedRec)
   {
-    return Module7.iyr(self, pRecord, openMode, openErasedRec);
+    return Module7.GetIteratorRecord(self, pRecord, openMode, openErasedRec);
   }
 
   /// <summary>
@@ -89,7 +89,7 @@ internal partial class Module7
 
   internal static unsafe Acad.ErrorStatus GetBlockTableRecord(AcDbBlockTableIterator* self, AcDbBlockTableRecord** pRecord, AcDb.OpenMode openMode, [MarshalAs(UnmanagedType.U1)] bool openErasedRec)
   {
-    return Module7.izb((AcDbSymbolTableIterator*) self, pRecord, openMode, openErasedRec);
+    return Module7.GetBlockIteratorRecord((AcDbSymbolTableIterator*) self, pRecord, openMode, openErasedRec);
   }
 
   /// <summary>
@@ -135,13 +135,13 @@ internal partial class Module7
       {
         // The DXF name is tested before the class name at each level. Either match ends the
         // search.
-        if (DXFName != null && *DXFName != '\0' && Module7.kgl(RxClass) != null && Module7._wcsicmp(Module7.AcadCharToChar(Module7.kgl(RxClass), null), DXFName) == 0)
+        if (DXFName != null && *DXFName != '\0' && Module7.GetDxfName(RxClass) != null && Module7._wcsicmp(Module7.AcadCharToChar(Module7.GetDxfName(RxClass), null), DXFName) == 0)
           return 1;
-        if (Name != null && *Name != '\0' && Module7._wcsicmp(Module7.AcadCharToChar(Module7.kgk(RxClass), null), Name) == 0)
+        if (Name != null && *Name != '\0' && Module7._wcsicmp(Module7.AcadCharToChar(Module7.GetClassName(RxClass), null), Name) == 0)
           return 1;
         // Climbing stops when there is no parent or the parent is the class itself.
-        if (Module7.kgj(RxClass) != null && (AcRxClass*) Module7.kgj(RxClass) != RxClass)
-          RxClass = (AcRxClass*) Module7.kgj(RxClass);
+        if (Module7.GetParentClass(RxClass) != null && (AcRxClass*) Module7.GetParentClass(RxClass) != RxClass)
+          RxClass = (AcRxClass*) Module7.GetParentClass(RxClass);
         else
           break;
       }
@@ -151,7 +151,7 @@ internal partial class Module7
 
   internal static unsafe void TidyWaypointVector(std.du* self)
   {
-    Module7.izg(self);
+    Module7.FreeWaypointVector(self);
   }
 
   /// <summary>
@@ -225,8 +225,8 @@ internal partial class Module7
   internal static unsafe char** ForwardStringPointer(char** _Arg) => _Arg;
 
   /// <summary>
-  /// A null slot counts as constructed, so nothing happens. The flag is set only after jbm returns,
-  /// so the finally block frees the slot only when jbm throws.
+  /// A null slot counts as constructed, so nothing happens. The flag is set only after SetWaypointAttribute returns,
+  /// so the finally block frees the slot only when SetWaypointAttribute throws.
   /// </summary>
   internal static unsafe void ConstructWaypoint(std.acg* self, WaypointAttribute* _Ptr, e.cl* key, char** value)
   {
@@ -240,7 +240,7 @@ internal partial class Module7
         return;
       }
       // The value is passed as the 8-byte pointer stored at *value, not as value itself.
-      Module7.jbm(_Ptr, (char*) key, *(long*) value);
+      Module7.SetWaypointAttribute(_Ptr, (char*) key, *(long*) value);
       constructed = true;
     }
     finally
@@ -269,7 +269,7 @@ internal partial class Module7
         constructed = true;
         return;
       }
-      Module7.jbm(_Ptr, (char*) key, (char*) value);
+      Module7.SetWaypointAttribute(_Ptr, (char*) key, (char*) value);
       constructed = true;
     }
     finally
@@ -295,7 +295,7 @@ internal partial class Module7
   {
     std._Any_tag _Ftag;
     std._General_ptr_iterator_tag _Tag;
-    return Module7.jbf(_First, _Last, _Ptr, (std.acg*) self, _Tag, _Ftag);
+    return Module7.UninitializedMoveWaypoints(_First, _Last, _Ptr, (std.acg*) self, _Tag, _Ftag);
   }
 
   internal static unsafe AcDbObjectId* ForwardObjectId(AcDbObjectId* _Arg) => _Arg;
@@ -311,7 +311,7 @@ internal partial class Module7
         constructed = true;
         return;
       }
-      Module7.jbm(_Ptr, (char*) key, *(long*) value);
+      Module7.SetWaypointAttribute(_Ptr, (char*) key, *(long*) value);
       constructed = true;
     }
     finally
@@ -332,7 +332,7 @@ internal partial class Module7
         constructed = true;
         return;
       }
-      Module7.jbm(_Ptr, (char*) key, (char*) value);
+      Module7.SetWaypointAttribute(_Ptr, (char*) key, (char*) value);
       constructed = true;
     }
     finally
@@ -350,7 +350,7 @@ internal partial class Module7
   {
     std._Any_tag _Ftag;
     std._General_ptr_iterator_tag _Tag;
-    return Module7.jbf(_First, _Last, _Dest, _Al, _Tag, _Ftag);
+    return Module7.UninitializedMoveWaypoints(_First, _Last, _Dest, _Al, _Tag, _Ftag);
   }
 
   internal static unsafe void ConstructTraitsWaypoint(std.aci* self, WaypointAttribute* _Ptr, e.cl* key, char** value)
@@ -364,7 +364,7 @@ internal partial class Module7
         constructed = true;
         return;
       }
-      Module7.jbm(_Ptr, (char*) key, *(long*) value);
+      Module7.SetWaypointAttribute(_Ptr, (char*) key, *(long*) value);
       constructed = true;
     }
     finally
@@ -385,7 +385,7 @@ internal partial class Module7
         constructed = true;
         return;
       }
-      Module7.jbm(_Ptr, (char*) key, (char*) value);
+      Module7.SetWaypointAttribute(_Ptr, (char*) key, (char*) value);
       constructed = true;
     }
     finally
@@ -405,7 +405,7 @@ internal partial class Module7
   {
     std._Any_tag _Ftag;
     std._General_ptr_iterator_tag _Tag;
-    return Module7.jbf(_First, _Last, _Dest, _Al, _Tag, _Ftag);
+    return Module7.UninitializedMoveWaypoints(_First, _Last, _Dest, _Al, _Tag, _Ftag);
   }
 
   /// <summary>
@@ -497,7 +497,7 @@ internal partial class Module7
 
   internal static unsafe Acad.ErrorStatus AddLayerTableRecord(AcDbLayerTable* self, AcDbLayerTableRecord* pRecord)
   {
-    return Module7.kae((AcDbSymbolTable*) self, (AcDbSymbolTableRecord*) pRecord);
+    return Module7.AddRecord((AcDbSymbolTable*) self, (AcDbSymbolTableRecord*) pRecord);
   }
 
   /// <summary>
@@ -586,7 +586,7 @@ internal partial class Module7
     return result;
   }
 
-  internal static unsafe void TidyEntryVector(std.acr* self) => Module7.jdn(self);
+  internal static unsafe void TidyEntryVector(std.acr* self) => Module7.FreeEntryVector(self);
 
   internal static unsafe std.acp* ForwardEntry(std.acp* _Val) => _Val;
 
@@ -708,7 +708,7 @@ internal partial class Module7
         constructed = true;
         return;
       }
-      Module7.jbm(_Ptr, (char*) name, *(long*) value);
+      Module7.SetWaypointAttribute(_Ptr, (char*) name, *(long*) value);
       constructed = true;
     }
     finally
@@ -728,7 +728,7 @@ internal partial class Module7
   {
   }
 
-  internal static unsafe std.acp* MoveEntryRange(std.acr* self, std.acp* _First, std.acp* _Last, std.acp* _Ptr) => Module7.jgj(_First, _Last, _Ptr, (std.acx*) self);
+  internal static unsafe std.acp* MoveEntryRange(std.acr* self, std.acp* _First, std.acp* _Last, std.acp* _Ptr) => Module7.UninitializedMoveEntries(_First, _Last, _Ptr, (std.acx*) self);
 
   internal static unsafe std.acp* ConstEntryIteratorAddress(std.acm* self) => (std.acp*) *(long*) self;
 
@@ -743,7 +743,7 @@ internal partial class Module7
         constructed = true;
         return;
       }
-      Module7.jbm(_Ptr, (char*) name, *(long*) value);
+      Module7.SetWaypointAttribute(_Ptr, (char*) name, *(long*) value);
       constructed = true;
     }
     finally
@@ -764,7 +764,7 @@ internal partial class Module7
         constructed = true;
         return;
       }
-      Module7.jbm(_Ptr, (char*) name, *(long*) value);
+      Module7.SetWaypointAttribute(_Ptr, (char*) name, *(long*) value);
       constructed = true;
     }
     finally
@@ -863,7 +863,7 @@ internal partial class Module7
 
   internal static unsafe Acad.ErrorStatus GetLayerTableRecord(AcDbLayerTableIterator* self, AcDbLayerTableRecord** pRecord, AcDb.OpenMode openMode, [MarshalAs(UnmanagedType.U1)] bool openErasedRec)
   {
-    return Module7.jjl((AcDbSymbolTableIterator*) self, pRecord, openMode, openErasedRec);
+    return Module7.GetLayerIteratorRecord((AcDbSymbolTableIterator*) self, pRecord, openMode, openErasedRec);
   }
 
   /// <summary>
@@ -887,7 +887,7 @@ internal partial class Module7
     AcDbObjectId* recordId,
     [MarshalAs(UnmanagedType.U1)] bool getErasedRec)
   {
-    return Module7.kab((AcDbSymbolTable*) self, entryName, recordId, getErasedRec);
+    return Module7.GetRecordIdAt((AcDbSymbolTable*) self, entryName, recordId, getErasedRec);
   }
 
   internal static unsafe Acad.ErrorStatus GetLinetypeTable(
@@ -895,7 +895,7 @@ internal partial class Module7
     AcDbLinetypeTable** pTable,
     AcDb.OpenMode mode)
   {
-    return Module7.kac(self, pTable, mode);
+    return Module7.OpenLinetypeTable(self, pTable, mode);
   }
 
   /// <summary>

@@ -6,13 +6,13 @@ internal unsafe partial class Module7
   /// <summary>
   /// Copies key and value into the attribute, each cut short to fit its field.
   /// </summary>
-  internal static void jbm(WaypointAttribute* attribute, char* key, char* value)
+  internal static void SetWaypointAttribute(WaypointAttribute* attribute, char* key, char* value)
   {
     Module7.CopyString(new string(key), attribute->Key, 32);
     Module7.CopyString(new string(value), attribute->Value, 256);
   }
 
-  internal static void jbm(WaypointAttribute* attribute, char* key, long value) => jbm(attribute, key, (char*) value);
+  internal static void SetWaypointAttribute(WaypointAttribute* attribute, char* key, long value) => SetWaypointAttribute(attribute, key, (char*) value);
 
   /// <summary>
   /// Asks for x,y,bearing (a whole circle bearing in degrees) until a full reply starts the path.

@@ -514,25 +514,25 @@ internal unsafe partial class Module7
         return 0;
     }
 
-    internal static void izg(std.du* vector)
+    internal static void FreeWaypointVector(std.du* vector)
     {
         NativeMemory.Free(vector->First);
         *vector = default;
     }
 
-    internal static void jdn(std.acr* vector)
+    internal static void FreeEntryVector(std.acr* vector)
     {
         NativeMemory.Free(vector->First);
         *vector = default;
     }
 
     /// <summary>Moves the waypoints first..last to dest and returns the end of the copy.</summary>
-    internal static WaypointAttribute* jbf(WaypointAttribute* first, WaypointAttribute* last, WaypointAttribute* dest, std.acg* allocator, std._General_ptr_iterator_tag tag, std._Any_tag anyTag)
+    internal static WaypointAttribute* UninitializedMoveWaypoints(WaypointAttribute* first, WaypointAttribute* last, WaypointAttribute* dest, std.acg* allocator, std._General_ptr_iterator_tag tag, std._Any_tag anyTag)
     {
         return (WaypointAttribute*)MoveRange(first, last, dest);
     }
 
-    internal static std.acp* jgj(std.acp* first, std.acp* last, std.acp* dest, std.acx* allocator)
+    internal static std.acp* UninitializedMoveEntries(std.acp* first, std.acp* last, std.acp* dest, std.acx* allocator)
     {
         return (std.acp*)MoveRange(first, last, dest);
     }

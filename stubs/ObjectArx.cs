@@ -404,17 +404,17 @@ internal unsafe partial class Module7
 
     private static HWND__* documentWindow;
 
-    internal static char* kgl(AcRxClass* rxClass)
+    internal static char* GetDxfName(AcRxClass* rxClass)
     {
         return rxClass->DxfName;
     }
 
-    internal static char* kgk(AcRxClass* rxClass)
+    internal static char* GetClassName(AcRxClass* rxClass)
     {
         return rxClass->Name;
     }
 
-    internal static AcRxClass* kgj(AcRxClass* rxClass)
+    internal static AcRxClass* GetParentClass(AcRxClass* rxClass)
     {
         return rxClass->Parent;
     }
@@ -423,7 +423,7 @@ internal unsafe partial class Module7
 
     internal static void ClearArray(jb* array, int unused) => FreeArray((jc*)array);
 
-    internal static Acad.ErrorStatus iyr(AcDbSymbolTableIterator* iterator, AcDbSymbolTableRecord** record, AcDb.OpenMode mode, bool openErased)
+    internal static Acad.ErrorStatus GetIteratorRecord(AcDbSymbolTableIterator* iterator, AcDbSymbolTableRecord** record, AcDb.OpenMode mode, bool openErased)
     {
         if (iterator->Index >= iterator->Table->Count)
         {
@@ -434,7 +434,7 @@ internal unsafe partial class Module7
     }
 
     /// <summary>The iterator of a block table: its Table is the AcDbBlockTable.</summary>
-    internal static Acad.ErrorStatus izb(AcDbSymbolTableIterator* iterator, AcDbBlockTableRecord** record, AcDb.OpenMode mode, bool openErased)
+    internal static Acad.ErrorStatus GetBlockIteratorRecord(AcDbSymbolTableIterator* iterator, AcDbBlockTableRecord** record, AcDb.OpenMode mode, bool openErased)
     {
         AcDbBlockTable* table = (AcDbBlockTable*)iterator->Table;
         if (iterator->Index >= table->Count)
@@ -445,9 +445,9 @@ internal unsafe partial class Module7
         return Acad.ErrorStatus.eOk;
     }
 
-    internal static Acad.ErrorStatus jjl(AcDbSymbolTableIterator* iterator, AcDbLayerTableRecord** record, AcDb.OpenMode mode, bool openErased)
+    internal static Acad.ErrorStatus GetLayerIteratorRecord(AcDbSymbolTableIterator* iterator, AcDbLayerTableRecord** record, AcDb.OpenMode mode, bool openErased)
     {
-        return iyr(iterator, (AcDbSymbolTableRecord**)record, mode, openErased);
+        return GetIteratorRecord(iterator, (AcDbSymbolTableRecord**)record, mode, openErased);
     }
 
     /// <summary>The record of that name, matched case-insensitively, or null.</summary>
@@ -463,7 +463,7 @@ internal unsafe partial class Module7
         return null;
     }
 
-    internal static Acad.ErrorStatus kab(AcDbSymbolTable* table, char* name, AcDbObjectId* id, bool getErased)
+    internal static Acad.ErrorStatus GetRecordIdAt(AcDbSymbolTable* table, char* name, AcDbObjectId* id, bool getErased)
     {
         AcDbSymbolTableRecord* record = FindSymbolTableRecord(table, name);
         if (record == null)
@@ -474,14 +474,14 @@ internal unsafe partial class Module7
         return Acad.ErrorStatus.eOk;
     }
 
-    internal static Acad.ErrorStatus kac(AcDbDatabase* database, AcDbLinetypeTable** table, AcDb.OpenMode mode)
+    internal static Acad.ErrorStatus OpenLinetypeTable(AcDbDatabase* database, AcDbLinetypeTable** table, AcDb.OpenMode mode)
     {
         *table = database->LinetypeTable;
         return Acad.ErrorStatus.eOk;
     }
 
     /// <summary>Adds a copy of the record, unless the table holds its name already.</summary>
-    internal static Acad.ErrorStatus kae(AcDbSymbolTable* table, AcDbSymbolTableRecord* record)
+    internal static Acad.ErrorStatus AddRecord(AcDbSymbolTable* table, AcDbSymbolTableRecord* record)
     {
         if (FindSymbolTableRecord(table, record->Name) != null)
         {
