@@ -40,20 +40,20 @@ internal unsafe partial class Module7
 		return result;
 	}
 
-	internal static void joj(CSavXml.XmlItem* dest, CSavXml.XmlItem* source)
+	internal static void CopyItem(CSavXml.XmlItem* dest, CSavXml.XmlItem* source)
 	{
 		*dest = default;
-		jkv(&dest->Name, &source->Name, 0uL, ulong.MaxValue);
-		jkv(&dest->Value, &source->Value, 0uL, ulong.MaxValue);
+		AssignSubstring(&dest->Name, &source->Name, 0uL, ulong.MaxValue);
+		AssignSubstring(&dest->Value, &source->Value, 0uL, ulong.MaxValue);
 	}
 
-	internal static void joo(CSavXml.XmlItem* item)
+	internal static void FreeItemStrings(CSavXml.XmlItem* item)
 	{
-		jmr(&item->Name, true, 0uL);
-		jmr(&item->Value, true, 0uL);
+		FreeString(&item->Name, true, 0uL);
+		FreeString(&item->Value, true, 0uL);
 	}
 
-	internal static void jui(CSavXml.XmlItem* left, CSavXml.XmlItem* right)
+	internal static void ExchangeItems(CSavXml.XmlItem* left, CSavXml.XmlItem* right)
 	{
 		CSavXml.XmlItem item = *left;
 		*left = *right;

@@ -104,12 +104,12 @@ internal unsafe partial class Module7
 
 	private static unsafe void ReleaseItems(aev* self)
 	{
-		jqb(self);
+		FreeItemVector(self);
 	}
 
 	private static unsafe aen* InsertItem(aev* self, aen* result, aeo _Where, CSavXml.XmlItem* _Val)
 	{
-		jro(self, result, _Where, _Val);
+		InsertItemCopy(self, result, _Where, _Val);
 		return result;
 	}
 
@@ -121,8 +121,8 @@ internal unsafe partial class Module7
 	{
 		if (unchecked((nint)self) != unchecked((nint)_Right))
 		{
-			jmr(self, true, 0uL);
-			jus(self, _Right);
+			FreeString(self, true, 0uL);
+			MoveString(self, _Right);
 		}
 		return self;
 	}
@@ -341,7 +341,7 @@ internal unsafe partial class Module7
 
 	/// <summary>
 	/// A null target is treated as nothing to build and still counts as success. The finally block
-	/// releases the target only when joj throws, because the flag is set only after joj returns.
+	/// releases the target only when CopyItem throws, because the flag is set only after CopyItem returns.
 	/// </summary>
 	private static unsafe void ConstructItem(aey* self, CSavXml.XmlItem* _Ptr, CSavXml.XmlItem* source)
 	{
@@ -354,7 +354,7 @@ internal unsafe partial class Module7
 				flag = true;
 				return;
 			}
-			joj(_Ptr, source);
+			CopyItem(_Ptr, source);
 			flag = true;
 			return;
 		}
@@ -378,7 +378,7 @@ internal unsafe partial class Module7
 				flag = true;
 				return;
 			}
-			joj(_Ptr, source);
+			CopyItem(_Ptr, source);
 			flag = true;
 			return;
 		}
@@ -407,13 +407,13 @@ internal unsafe partial class Module7
 	}
 
 	/// <summary>
-	/// Unlike the constructors that guard with try/finally, nothing is released here if joj fails.
+	/// Unlike the constructors that guard with try/finally, nothing is released here if CopyItem fails.
 	/// </summary>
 	private static unsafe void ConstructItemIfPresent(aey* self, CSavXml.XmlItem* _Ptr, CSavXml.XmlItem* source)
 	{
 		if (_Ptr != null)
 		{
-			joj(_Ptr, source);
+			CopyItem(_Ptr, source);
 		}
 	}
 
@@ -423,7 +423,7 @@ internal unsafe partial class Module7
 
 	private static unsafe CSavXml.XmlItem* UninitializedCopyItems(aev* self, CSavXml.XmlItem* _First, CSavXml.XmlItem* _Last, CSavXml.XmlItem* _Ptr)
 	{
-		return jtl(_First, _Last, _Ptr, (aey*)(void*)self);
+		return CopyItems(_First, _Last, _Ptr, (aey*)(void*)self);
 	}
 
 	private static unsafe char* ForwardCharValue(char* _Val)
@@ -525,7 +525,7 @@ internal unsafe partial class Module7
 				flag = true;
 				return;
 			}
-			joj(_Ptr, source);
+			CopyItem(_Ptr, source);
 			flag = true;
 			return;
 		}
@@ -554,7 +554,7 @@ internal unsafe partial class Module7
 				flag = true;
 				return;
 			}
-			joj(_Ptr, source);
+			CopyItem(_Ptr, source);
 			flag = true;
 			return;
 		}
@@ -571,7 +571,7 @@ internal unsafe partial class Module7
 	{
 		if (_Ptr != null)
 		{
-			joj(_Ptr, source);
+			CopyItem(_Ptr, source);
 		}
 	}
 
@@ -595,7 +595,7 @@ internal unsafe partial class Module7
 				flag = true;
 				return;
 			}
-			joj(_Ptr, source);
+			CopyItem(_Ptr, source);
 			flag = true;
 			return;
 		}
@@ -619,7 +619,7 @@ internal unsafe partial class Module7
 				flag = true;
 				return;
 			}
-			joj(_Ptr, source);
+			CopyItem(_Ptr, source);
 			flag = true;
 			return;
 		}
@@ -642,13 +642,13 @@ internal unsafe partial class Module7
 	{
 		if (_Ptr != null)
 		{
-			joj(_Ptr, source);
+			CopyItem(_Ptr, source);
 		}
 	}
 
 	private static unsafe void DestroyItem(aey* self, CSavXml.XmlItem* _Ptr)
 	{
-		joo(_Ptr);
+		FreeItemStrings(_Ptr);
 	}
 
 	private static unsafe CSavXml.XmlItem* PassItemSource(CSavXml.XmlItem* _Src)
@@ -675,12 +675,12 @@ internal unsafe partial class Module7
 
 	private static unsafe void DestroyItemWithAllocator(afc* _Al, CSavXml.XmlItem* _Ptr)
 	{
-		joo(_Ptr);
+		FreeItemStrings(_Ptr);
 	}
 
 	private static unsafe void DestroyItemAlt(afc* self, CSavXml.XmlItem* _Ptr)
 	{
-		joo(_Ptr);
+		FreeItemStrings(_Ptr);
 	}
 
 	/// <summary>
@@ -690,7 +690,7 @@ internal unsafe partial class Module7
 	/// </summary>
 	private static unsafe void* DeleteItem(CSavXml.XmlItem* item, uint flags)
 	{
-		joo(item);
+		FreeItemStrings(item);
 		if ((flags & 1u) != 0)
 		{
 			delete(item, 80uL);
@@ -700,7 +700,7 @@ internal unsafe partial class Module7
 
 	private static unsafe void SwapItems(CSavXml.XmlItem* _Left, CSavXml.XmlItem* _Right)
 	{
-		jui(_Left, _Right);
+		ExchangeItems(_Left, _Right);
 	}
 
 	/// <summary>
@@ -787,7 +787,7 @@ internal unsafe partial class Module7
 
 	private static unsafe jw* AssignString(jw* self, jw* _Right)
 	{
-		return jkv(self, _Right, 0uL, ulong.MaxValue);
+		return AssignSubstring(self, _Right, 0uL, ulong.MaxValue);
 	}
 
 	/// <summary>
@@ -798,7 +798,7 @@ internal unsafe partial class Module7
 	{
 		if (unchecked((nint)self) != unchecked((nint)_Right))
 		{
-			jkv(self, _Right, 0uL, ulong.MaxValue);
+			AssignSubstring(self, _Right, 0uL, ulong.MaxValue);
 		}
 		return self;
 	}
@@ -990,15 +990,15 @@ internal unsafe partial class Module7
 
 	private static unsafe int CompareWithCString(AcString* text, ew* csw)
 	{
-		char* buf = kce((ex*)(void*)csw);
-		return jvh(text, buf);
+		char* buf = GetCStringData((ex*)(void*)csw);
+		return CompareAcString(text, buf);
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
 	private static unsafe bool CStringMatches(ew* csw, AcString* acs)
 	{
-		char* buf = kce((ex*)(void*)csw);
-		return (byte)((jvh(acs, buf) == 0) ? 1 : 0) != 0;
+		char* buf = GetCStringData((ex*)(void*)csw);
+		return (byte)((CompareAcString(acs, buf) == 0) ? 1 : 0) != 0;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
@@ -1188,48 +1188,48 @@ internal unsafe partial class Module7
 	{
 		// Initialization is needed when either startup path is present and has not yet run. For
 		// the second path, the native startup state must also still be uninitialized.
-		return (jxq() && !htc) || (jxr() && !hti && __scrt_current_native_startup_state == __scrt_native_startup_state.uninitialized);
+		return (HasPerProcess() && !InitializedPerProcess) || (HasNative() && !InitializedNative && __scrt_current_native_startup_state == __scrt_native_startup_state.uninitialized);
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static bool IsManagedApp()
 	{
-		return hta;
+		return ManagedApp;
 	}
 
 	private static void ResetInitializedCounterA()
 	{
-		hte = 0;
+		InitializedCounterA = 0;
 	}
 
 	private static void ResetInitializedCounterB()
 	{
-		hsv = 0;
+		InitializedCounterB = 0;
 	}
 
 	private static void ResetInitializedFlag()
 	{
-		htg = false;
+		InitializedFlag = false;
 	}
 
 	private static void ResetProgressA()
 	{
-		hth = Progress.NotStarted;
+		ProgressA = Progress.NotStarted;
 	}
 
 	private static void ResetProgressB()
 	{
-		hsx = Progress.NotStarted;
+		ProgressB = Progress.NotStarted;
 	}
 
 	private static void ResetProgressC()
 	{
-		htj = Progress.NotStarted;
+		ProgressC = Progress.NotStarted;
 	}
 
 	private static void ResetProgressD()
 	{
-		hsz = Progress.NotStarted;
+		ProgressD = Progress.NotStarted;
 	}
 
 	[System.Security.SecuritySafeCritical]
@@ -1237,8 +1237,8 @@ internal unsafe partial class Module7
 	{
 		// This message is registered first, so that it is the one reported if setting up the
 		// default appdomain fails.
-		jys((aft*)support, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
-		jxu();
+		SetErrorMessage((aft*)support, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
+		DoCallBackInDefaultDomain();
 	}
 
 	[System.Security.SecurityCritical]
@@ -1247,8 +1247,8 @@ internal unsafe partial class Module7
 	{
 		// This message is registered before the handler, so that a failure during registration for
 		// unload events is reported with it.
-		jys((aft*)support, "The C++ module failed to load during registration for the unload events.\n");
-		RegisterModuleUninitializer(jym);
+		SetErrorMessage((aft*)support, "The C++ module failed to load during registration for the unload events.\n");
+		RegisterModuleUninitializer(DomainUnload);
 	}
 
 	[System.Security.SecurityCritical]

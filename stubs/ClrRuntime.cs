@@ -40,9 +40,9 @@ internal class ModuleUninitializer
 
 internal unsafe partial class Module7
 {
-    internal static bool hta, htc, hti, htg;
-    internal static int hte, hsv;
-    internal static Progress hth, hsx, htj, hsz;
+    internal static bool ManagedApp, InitializedPerProcess, InitializedNative, InitializedFlag;
+    internal static int InitializedCounterA, InitializedCounterB;
+    internal static Progress ProgressA, ProgressB, ProgressC, ProgressD;
     internal static uint __scrt_native_dllmain_reason = uint.MaxValue;
     internal static __scrt_native_startup_state __scrt_current_native_startup_state;
     private static string loadFailureMessage;
@@ -62,9 +62,9 @@ internal unsafe partial class Module7
                 InitializeUninitializer(&support);
                 RegisterExitCleanup();
                 RegisterSecondExitCleanup();
-                hth = hsx = htj = hsz = Progress.Finished;
-                hte = hsv = 1;
-                htc = hti = hta = htg = true;
+                ProgressA = ProgressB = ProgressC = ProgressD = Progress.Finished;
+                InitializedCounterA = InitializedCounterB = 1;
+                InitializedPerProcess = InitializedNative = ManagedApp = InitializedFlag = true;
             }
         }
         catch (Exception ex)
@@ -73,17 +73,17 @@ internal unsafe partial class Module7
         }
     }
 
-    internal static void jys(i.aft* support, string message)
+    internal static void SetErrorMessage(i.aft* support, string message)
     {
         loadFailureMessage = message;
     }
 
-    internal static void jxu()
+    internal static void DoCallBackInDefaultDomain()
     {
         DefaultDomainCallback(null);
     }
 
-    internal static void jym(object sender, EventArgs e)
+    internal static void DomainUnload(object sender, EventArgs e)
     {
         OnAppExit();
         ResetInitializedCounterA();
@@ -110,7 +110,7 @@ internal unsafe partial class Module7
         exitCallbacks.Clear();
     }
 
-    internal static bool jxq() => true;
+    internal static bool HasPerProcess() => true;
 
-    internal static bool jxr() => true;
+    internal static bool HasNative() => true;
 }

@@ -420,44 +420,44 @@ internal unsafe partial class Module7
     }
 
     /// <summary>Assigns count chars of right from pos (as many as there are).</summary>
-    internal static std.jw* jkv(std.jw* self, std.jw* right, ulong pos, ulong count)
+    internal static std.jw* AssignSubstring(std.jw* self, std.jw* right, ulong pos, ulong count)
     {
         ulong n = Math.Min(count, right->Size - Math.Min(pos, right->Size));
         char* chars = (char*)@new((n + 1) * 2);
         Buffer.MemoryCopy(right->Ptr + pos, chars, n * 2, n * 2);
-        jmr(self, true, 0);
+        FreeString(self, true, 0);
         self->Ptr = chars;
         self->Size = self->Res = n;
         return self;
     }
 
-    internal static void jmr(std.jw* self, bool built, ulong size)
+    internal static void FreeString(std.jw* self, bool built, ulong size)
     {
         delete(self->Ptr);
         *self = default;
     }
 
-    internal static void jus(std.jw* self, std.jw* right)
+    internal static void MoveString(std.jw* self, std.jw* right)
     {
         *self = *right;
         *right = default;
     }
 
-    internal static void jqb(std.aev* self)
+    internal static void FreeItemVector(std.aev* self)
     {
         for (CSavXml.XmlItem* item = (CSavXml.XmlItem*)self->First; item < self->Last; item++)
         {
-            joo(item);
+            FreeItemStrings(item);
         }
         delete(self->First);
         *self = default;
     }
 
     /// <summary>Inserts a copy of val before where, growing the vector, and points result at it.</summary>
-    internal static void jro(std.aev* self, std.aen* result, std.aeo where, CSavXml.XmlItem* val)
+    internal static void InsertItemCopy(std.aev* self, std.aen* result, std.aeo where, CSavXml.XmlItem* val)
     {
         CSavXml.XmlItem copy;
-        joj(&copy, val);
+        CopyItem(&copy, val);
         CSavXml.XmlItem* first = (CSavXml.XmlItem*)self->First;
         long count = (CSavXml.XmlItem*)self->Last - first, at = (CSavXml.XmlItem*)where.Ptr - first;
         if (self->Last == self->End)
@@ -475,18 +475,18 @@ internal unsafe partial class Module7
         result->Ptr = first + at;
     }
 
-    internal static CSavXml.XmlItem* jtl(CSavXml.XmlItem* first, CSavXml.XmlItem* last, CSavXml.XmlItem* dest, std.aey* al)
+    internal static CSavXml.XmlItem* CopyItems(CSavXml.XmlItem* first, CSavXml.XmlItem* last, CSavXml.XmlItem* dest, std.aey* al)
     {
         for (; first < last; first++, dest++)
         {
-            joj(dest, first);
+            CopyItem(dest, first);
         }
         return dest;
     }
 
-    internal static char* kce(ATL.ex* self) => self->Data;
+    internal static char* GetCStringData(ATL.ex* self) => self->Data;
 
-    internal static int jvh(AcString* self, char* text) => string.CompareOrdinal(new string(self->Data), new string(text));
+    internal static int CompareAcString(AcString* self, char* text) => string.CompareOrdinal(new string(self->Data), new string(text));
 
     /// <summary>Opens a text file for reading; null when it cannot be opened.</summary>
     internal static _iobuf* _wfopen(char* name, char* mode)

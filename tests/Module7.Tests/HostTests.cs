@@ -34,7 +34,7 @@ public unsafe class HostTests
         fixed (char* c = text)
         {
             jw s = default, source = new jw { Ptr = c, Size = (ulong)text.Length };
-            return *jkv(&s, &source, 0, ulong.MaxValue);
+            return *AssignSubstring(&s, &source, 0, ulong.MaxValue);
         }
     }
 
@@ -59,14 +59,14 @@ public unsafe class HostTests
     public void ModuleLoadAndUnload()
     {
         Assert.True(!NeedsInitialization() && IsManagedApp() && ((delegate*<bool>)F("__scrt_is_safe_for_managed_code"))());
-        Assert.True(hte == 1 && htg && hsz == Progress.Finished);
+        Assert.True(InitializedCounterA == 1 && InitializedFlag && ProgressD == Progress.Finished);
         string ran = "";
         _atexit_m(() => ran += "1");
         _atexit_m(() => ran += "2");
         ((delegate*<void>)F("OnAppExit"))();
         Assert.Equal("21", ran);
-        jym(null, EventArgs.Empty);
-        Assert.True(hte + hsv + (int)hth + (int)hsx + (int)htj + (int)hsz == 0 && !htg && !NeedsInitialization());
+        DomainUnload(null, EventArgs.Empty);
+        Assert.True(InitializedCounterA + InitializedCounterB + (int)ProgressA + (int)ProgressB + (int)ProgressC + (int)ProgressD == 0 && !InitializedFlag && !NeedsInitialization());
 
         Exception inner = new Exception(), nested = new Exception();
         var one = Assert.Throws<ModuleLoadException>(() => ((delegate*<string, void>)F("ThrowModuleLoadException", typeof(string)))("m"));
