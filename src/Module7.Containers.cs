@@ -225,8 +225,8 @@ internal partial class Module7
   internal static unsafe char** ForwardStringPointer(char** _Arg) => _Arg;
 
   /// <summary>
-  /// A null slot counts as constructed, so nothing happens. The flag is set only after SetWaypointAttribute returns,
-  /// so the finally block frees the slot only when SetWaypointAttribute throws.
+  /// A null slot counts as constructed, so nothing happens. The flag is set only after
+  /// SetWaypointAttribute returns, so the finally block frees the slot only when it throws.
   /// </summary>
   internal static unsafe void ConstructWaypoint(std.acg* self, WaypointAttribute* _Ptr, e.cl* key, char** value)
   {
