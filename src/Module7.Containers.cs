@@ -15,9 +15,9 @@ internal partial class Module7
     // Sizes are passed in bytes at 8 per pointer. For example, nBufLen 4 and nCount 3 give a
     // 32-byte destination and a 24-byte copy.
     if (bSameBuffer)
-      MoveMemoryChecked((void*) pDest, nBufLen * 8UL, (void*) pSource, nCount * 8UL);
+      MoveMemoryChecked(pDest, nBufLen * 8UL, pSource, nCount * 8UL);
     else
-      MoveMemoryChecked((void*) pDest, nBufLen * 8UL, (void*) pSource, nCount * 8UL);
+      MoveMemoryChecked(pDest, nBufLen * 8UL, pSource, nCount * 8UL);
   }
 
   internal static unsafe AcUniqueString** ForwardUniqueString(AcUniqueString** _Arg) => _Arg;
@@ -33,9 +33,9 @@ internal partial class Module7
     if (nCount <= 0UL)
       return;
     if (bSameBuffer)
-      MoveMemoryChecked((void*) pDest, nBufLen * 8UL, (void*) pSource, nCount * 8UL);
+      MoveMemoryChecked(pDest, nBufLen * 8UL, pSource, nCount * 8UL);
     else
-      MoveMemoryChecked((void*) pDest, nBufLen * 8UL, (void*) pSource, nCount * 8UL);
+      MoveMemoryChecked(pDest, nBufLen * 8UL, pSource, nCount * 8UL);
   }
 
   internal static unsafe void SkipPointerBufferCopy([MarshalAs(UnmanagedType.U1)] bool bSameBuffer, void** pDest, ulong nBufLen, void** pSource, ulong nCount)
@@ -55,30 +55,30 @@ internal partial class Module7
       return 0;
     if (_Destination == null)
     {
-      *Module7._errno() = 22;
-      Module7._invalid_parameter_noinfo();
-      return 22;
+      *_errno() = ErrorInvalidArgument;
+      _invalid_parameter_noinfo();
+      return ErrorInvalidArgument;
     }
     if (_Source == null)
     {
-      *Module7._errno() = 22;
-      Module7._invalid_parameter_noinfo();
-      return 22;
+      *_errno() = ErrorInvalidArgument;
+      _invalid_parameter_noinfo();
+      return ErrorInvalidArgument;
     }
     // Both sizes are in bytes. A copy of exactly the destination size is allowed.
     if (_DestinationSize < _SourceSize)
     {
-      *Module7._errno() = 34;
-      Module7._invalid_parameter_noinfo();
-      return 34;
+      *_errno() = ErrorOutOfRange;
+      _invalid_parameter_noinfo();
+      return ErrorOutOfRange;
     }
-    Module7.memmove(_Destination, _Source, _SourceSize);
+    memmove(_Destination, _Source, _SourceSize);
     return 0;
   }
 
   internal static unsafe Acad.ErrorStatus GetSymbolTableRecord(AcDbSymbolTableIterator* self, AcDbSymbolTableRecord** pRecord, AcDb.OpenMode openMode, [MarshalAs(UnmanagedType.U1)] bool openErasedRec)
   {
-    return Module7.GetIteratorRecord(self, pRecord, openMode, openErasedRec);
+    return GetIteratorRecord(self, pRecord, openMode, openErasedRec);
   }
 
   /// <summary>
@@ -89,7 +89,7 @@ internal partial class Module7
 
   internal static unsafe Acad.ErrorStatus GetBlockTableRecord(AcDbBlockTableIterator* self, AcDbBlockTableRecord** pRecord, AcDb.OpenMode openMode, [MarshalAs(UnmanagedType.U1)] bool openErasedRec)
   {
-    return Module7.GetBlockIteratorRecord((AcDbSymbolTableIterator*) self, pRecord, openMode, openErasedRec);
+    return GetBlockIteratorRecord((AcDbSymbolTableIterator*) self, pRecord, openMode, openErasedRec);
   }
 
   /// <summary>
@@ -112,11 +112,11 @@ internal partial class Module7
     // with the current path.
     if (*(long*) Path == 0L)
     {
-      result = Module7.PositionVehicleCommand(Path, VehicleID, 1102);
+      result = PositionVehicleCommand(Path, VehicleID, 1102);
       if (result != 1)
         return result;
     }
-    result = Module7.ShowDriveControllerDialog(*(long*) Path, 0L);
+    result = ShowDriveControllerDialog(*(long*) Path, 0L);
     return result;
   }
 
@@ -135,13 +135,13 @@ internal partial class Module7
       {
         // The DXF name is tested before the class name at each level. Either match ends the
         // search.
-        if (DXFName != null && *DXFName != '\0' && Module7.GetDxfName(RxClass) != null && Module7._wcsicmp(Module7.AcadCharToChar(Module7.GetDxfName(RxClass), null), DXFName) == 0)
+        if (DXFName != null && *DXFName != '\0' && GetDxfName(RxClass) != null && _wcsicmp(AcadCharToChar(GetDxfName(RxClass), null), DXFName) == 0)
           return 1;
-        if (Name != null && *Name != '\0' && Module7._wcsicmp(Module7.AcadCharToChar(Module7.GetClassName(RxClass), null), Name) == 0)
+        if (Name != null && *Name != '\0' && _wcsicmp(AcadCharToChar(GetClassName(RxClass), null), Name) == 0)
           return 1;
         // Climbing stops when there is no parent or the parent is the class itself.
-        if (Module7.GetParentClass(RxClass) != null && (AcRxClass*) Module7.GetParentClass(RxClass) != RxClass)
-          RxClass = (AcRxClass*) Module7.GetParentClass(RxClass);
+        if (GetParentClass(RxClass) != null && GetParentClass(RxClass) != RxClass)
+          RxClass = GetParentClass(RxClass);
         else
           break;
       }
@@ -151,14 +151,14 @@ internal partial class Module7
 
   internal static unsafe void TidyWaypointVector(std.du* self)
   {
-    Module7.FreeWaypointVector(self);
+    FreeWaypointVector(self);
   }
 
   /// <summary>
   /// The 576-byte element size here must match the size used by AllocateWaypoints, so that a block
   /// is released with the same byte count it was allocated with.
   /// </summary>
-  internal static unsafe void DeallocateWaypoints(std.acg* self, WaypointAttribute* _Ptr, ulong _Count) => Module7.Deallocate((void*) _Ptr, _Count, 576UL);
+  internal static unsafe void DeallocateWaypoints(std.acg* self, WaypointAttribute* _Ptr, ulong _Count) => Deallocate(_Ptr, _Count, 576UL);
 
   internal static unsafe WaypointAttribute** WaypointVectorFirst(std.dx* self) => (WaypointAttribute**) self;
 
@@ -176,7 +176,7 @@ internal partial class Module7
 
   internal static unsafe std.dy* WaypointVectorValue(std.dx* self) => (std.dy*) self;
 
-  internal static unsafe void DeallocateWaypointsViaTraits(std.aci* self, WaypointAttribute* _Ptr, ulong _Count) => Module7.Deallocate((void*) _Ptr, _Count, 576UL);
+  internal static unsafe void DeallocateWaypointsViaTraits(std.aci* self, WaypointAttribute* _Ptr, ulong _Count) => Deallocate(_Ptr, _Count, 576UL);
 
   internal static unsafe std.dy* WaypointPairValue(std.dz* self) => (std.dy*) self;
 
@@ -206,7 +206,7 @@ internal partial class Module7
   /// <summary>
   /// Allocates _Count elements of 576 bytes each.
   /// </summary>
-  internal static unsafe WaypointAttribute* AllocateWaypoints(std.acg* self, ulong _Count) => (WaypointAttribute*) Module7.Allocate(_Count, 576UL, true);
+  internal static unsafe WaypointAttribute* AllocateWaypoints(std.acg* self, ulong _Count) => (WaypointAttribute*) Allocate(_Count, 576UL, true);
 
   internal static unsafe std.acg* WaypointVectorAllocatorRef(std.dx* self) => (std.acg*) self;
 
@@ -214,7 +214,7 @@ internal partial class Module7
 
   internal static unsafe ulong WaypointTraitsMaxSize(std.aci* _Al) => 32025597350190193;
 
-  internal static unsafe WaypointAttribute* AllocateWaypointsViaTraits(std.aci* self, ulong _Count) => (WaypointAttribute*) Module7.Allocate(_Count, 576UL, true);
+  internal static unsafe WaypointAttribute* AllocateWaypointsViaTraits(std.aci* self, ulong _Count) => (WaypointAttribute*) Allocate(_Count, 576UL, true);
 
   internal static unsafe ulong WaypointTraitsAllocatorMaxSize(std.aci* self) => 32025597350190193;
 
@@ -230,7 +230,6 @@ internal partial class Module7
   /// </summary>
   internal static unsafe void ConstructWaypoint(std.acg* self, WaypointAttribute* _Ptr, e.cl* key, char** value)
   {
-    WaypointAttribute* memory = _Ptr;
     bool constructed = false;
     try
     {
@@ -240,13 +239,13 @@ internal partial class Module7
         return;
       }
       // The value is passed as the 8-byte pointer stored at *value, not as value itself.
-      Module7.SetWaypointAttribute(_Ptr, (char*) key, *(long*) value);
+      SetWaypointAttribute(_Ptr, (char*) key, *(long*) value);
       constructed = true;
     }
     finally
     {
       if (!constructed)
-        Module7.delete((void*) memory, (void*) _Ptr);
+        delete(_Ptr, _Ptr);
     }
   }
 
@@ -260,7 +259,6 @@ internal partial class Module7
   /// </summary>
   internal static unsafe void ConstructWaypointFromReferences(std.acg* self, WaypointAttribute* _Ptr, e.aq* key, e.aw* value)
   {
-    WaypointAttribute* memory = _Ptr;
     bool constructed = false;
     try
     {
@@ -269,13 +267,13 @@ internal partial class Module7
         constructed = true;
         return;
       }
-      Module7.SetWaypointAttribute(_Ptr, (char*) key, (char*) value);
+      SetWaypointAttribute(_Ptr, (char*) key, (char*) value);
       constructed = true;
     }
     finally
     {
       if (!constructed)
-        Module7.delete((void*) memory, (void*) _Ptr);
+        delete(_Ptr, _Ptr);
     }
   }
 
@@ -295,14 +293,13 @@ internal partial class Module7
   {
     std._Any_tag _Ftag;
     std._General_ptr_iterator_tag _Tag;
-    return Module7.UninitializedMoveWaypoints(_First, _Last, _Ptr, (std.acg*) self, _Tag, _Ftag);
+    return UninitializedMoveWaypoints(_First, _Last, _Ptr, (std.acg*) self, _Tag, _Ftag);
   }
 
   internal static unsafe AcDbObjectId* ForwardObjectId(AcDbObjectId* _Arg) => _Arg;
 
   internal static unsafe void ConstructWaypointViaTraits(std.aci* _Al, WaypointAttribute* _Ptr, e.cl* key, char** value)
   {
-    WaypointAttribute* memory = _Ptr;
     bool constructed = false;
     try
     {
@@ -311,19 +308,18 @@ internal partial class Module7
         constructed = true;
         return;
       }
-      Module7.SetWaypointAttribute(_Ptr, (char*) key, *(long*) value);
+      SetWaypointAttribute(_Ptr, (char*) key, *(long*) value);
       constructed = true;
     }
     finally
     {
       if (!constructed)
-        Module7.delete((void*) memory, (void*) _Ptr);
+        delete(_Ptr, _Ptr);
     }
   }
 
   internal static unsafe void ConstructWaypointFromReferencesViaTraits(std.aci* _Al, WaypointAttribute* _Ptr, e.aq* key, e.aw* value)
   {
-    WaypointAttribute* memory = _Ptr;
     bool constructed = false;
     try
     {
@@ -332,13 +328,13 @@ internal partial class Module7
         constructed = true;
         return;
       }
-      Module7.SetWaypointAttribute(_Ptr, (char*) key, (char*) value);
+      SetWaypointAttribute(_Ptr, (char*) key, (char*) value);
       constructed = true;
     }
     finally
     {
       if (!constructed)
-        Module7.delete((void*) memory, (void*) _Ptr);
+        delete(_Ptr, _Ptr);
     }
   }
 
@@ -350,12 +346,11 @@ internal partial class Module7
   {
     std._Any_tag _Ftag;
     std._General_ptr_iterator_tag _Tag;
-    return Module7.UninitializedMoveWaypoints(_First, _Last, _Dest, _Al, _Tag, _Ftag);
+    return UninitializedMoveWaypoints(_First, _Last, _Dest, _Al, _Tag, _Ftag);
   }
 
   internal static unsafe void ConstructTraitsWaypoint(std.aci* self, WaypointAttribute* _Ptr, e.cl* key, char** value)
   {
-    WaypointAttribute* memory = _Ptr;
     bool constructed = false;
     try
     {
@@ -364,19 +359,18 @@ internal partial class Module7
         constructed = true;
         return;
       }
-      Module7.SetWaypointAttribute(_Ptr, (char*) key, *(long*) value);
+      SetWaypointAttribute(_Ptr, (char*) key, *(long*) value);
       constructed = true;
     }
     finally
     {
       if (!constructed)
-        Module7.delete((void*) memory, (void*) _Ptr);
+        delete(_Ptr, _Ptr);
     }
   }
 
   internal static unsafe void ConstructTraitsWaypointFromReferences(std.aci* self, WaypointAttribute* _Ptr, e.aq* key, e.aw* value)
   {
-    WaypointAttribute* memory = _Ptr;
     bool constructed = false;
     try
     {
@@ -385,13 +379,13 @@ internal partial class Module7
         constructed = true;
         return;
       }
-      Module7.SetWaypointAttribute(_Ptr, (char*) key, (char*) value);
+      SetWaypointAttribute(_Ptr, (char*) key, (char*) value);
       constructed = true;
     }
     finally
     {
       if (!constructed)
-        Module7.delete((void*) memory, (void*) _Ptr);
+        delete(_Ptr, _Ptr);
     }
   }
 
@@ -405,7 +399,7 @@ internal partial class Module7
   {
     std._Any_tag _Ftag;
     std._General_ptr_iterator_tag _Tag;
-    return Module7.UninitializedMoveWaypoints(_First, _Last, _Dest, _Al, _Tag, _Ftag);
+    return UninitializedMoveWaypoints(_First, _Last, _Dest, _Al, _Tag, _Ftag);
   }
 
   /// <summary>
@@ -435,7 +429,7 @@ internal partial class Module7
   {
   }
 
-  internal static unsafe void ClearObjectIdArray(jb* self) => Module7.ClearArray(self, 0);
+  internal static unsafe void ClearObjectIdArray(jb* self) => ClearArray(self, 0);
 
   internal static unsafe void SkipObjectIdBufferCopy(
     [MarshalAs(UnmanagedType.U1)] bool bSameBuffer,
@@ -456,23 +450,23 @@ internal partial class Module7
       return 0;
     if (_Destination == null)
     {
-      *Module7._errno() = 22;
-      Module7._invalid_parameter_noinfo();
-      return 22;
+      *_errno() = ErrorInvalidArgument;
+      _invalid_parameter_noinfo();
+      return ErrorInvalidArgument;
     }
     if (_Source == null)
     {
-      *Module7._errno() = 22;
-      Module7._invalid_parameter_noinfo();
-      return 22;
+      *_errno() = ErrorInvalidArgument;
+      _invalid_parameter_noinfo();
+      return ErrorInvalidArgument;
     }
     if (_DestinationSize < _SourceSize)
     {
-      *Module7._errno() = 34;
-      Module7._invalid_parameter_noinfo();
-      return 34;
+      *_errno() = ErrorOutOfRange;
+      _invalid_parameter_noinfo();
+      return ErrorOutOfRange;
     }
-    Module7.memmove(_Destination, _Source, _SourceSize);
+    memmove(_Destination, _Source, _SourceSize);
     return 0;
   }
 
@@ -490,14 +484,14 @@ internal partial class Module7
     if (nCount <= 0UL)
       return;
     if (bSameBuffer)
-      Module7.MoveObjectIdMemoryChecked((void*) pDest, nBufLen * 8UL, (void*) pSource, nCount * 8UL);
+      MoveObjectIdMemoryChecked(pDest, nBufLen * 8UL, pSource, nCount * 8UL);
     else
-      Module7.MoveMemoryChecked((void*) pDest, nBufLen * 8UL, (void*) pSource, nCount * 8UL);
+      MoveMemoryChecked(pDest, nBufLen * 8UL, pSource, nCount * 8UL);
   }
 
   internal static unsafe Acad.ErrorStatus AddLayerTableRecord(AcDbLayerTable* self, AcDbLayerTableRecord* pRecord)
   {
-    return Module7.AddRecord((AcDbSymbolTable*) self, (AcDbSymbolTableRecord*) pRecord);
+    return AddRecord((AcDbSymbolTable*) self, (AcDbSymbolTableRecord*) pRecord);
   }
 
   /// <summary>
@@ -509,11 +503,11 @@ internal partial class Module7
     int result;
     if (*(long*) Path == 0L)
     {
-      result = Module7.PositionVehicleCommand(Path, VehicleID, 1100);
+      result = PositionVehicleCommand(Path, VehicleID, 1100);
       if (result != 1)
         return result;
     }
-    result = Module7.DragDriveCommand(Path, SubCommand);
+    result = DragDriveCommand(Path, SubCommand);
     return result;
   }
 
@@ -524,19 +518,19 @@ internal partial class Module7
   {
     int result = 1;
     if (*(long*) Path == 0L)
-      result = Module7.PositionVehicleCommand(Path, VehicleID, 1112);
+      result = PositionVehicleCommand(Path, VehicleID, 1112);
     return result;
   }
 
   /// <summary>
   /// Starts the main drive loop with a zero second argument.
   /// </summary>
-  internal static unsafe int _impDriveVehicle(int subCommand, ObjectMapEntry* VehicleID) => Module7.MainDriveCommandHandlerLoop(subCommand, 0L, VehicleID);
+  internal static unsafe int _impDriveVehicle(int subCommand, ObjectMapEntry* VehicleID) => MainDriveCommandHandlerLoop(subCommand, 0L, VehicleID);
 
   /// <summary>
   /// The two-argument form passes a null context to the three-argument wcstok.
   /// </summary>
-  internal static unsafe char* wcstok(char* _String, char* _Delimiter) => Module7.wcstok(_String, _Delimiter, null);
+  internal static unsafe char* wcstok(char* _String, char* _Delimiter) => wcstok(_String, _Delimiter, null);
 
   internal static unsafe void IgnoreEditorFileEvent(CEdReactor* self, char* filename)
   {
@@ -586,7 +580,7 @@ internal partial class Module7
     return result;
   }
 
-  internal static unsafe void TidyEntryVector(std.acr* self) => Module7.FreeEntryVector(self);
+  internal static unsafe void TidyEntryVector(std.acr* self) => FreeEntryVector(self);
 
   internal static unsafe std.acp* ForwardEntry(std.acp* _Val) => _Val;
 
@@ -620,7 +614,7 @@ internal partial class Module7
   /// <summary>
   /// Entries are 16 bytes, matching the allocation size and the 16-byte iterator step.
   /// </summary>
-  internal static unsafe void DeallocateEntries(std.acx* self, std.acp* _Ptr, ulong _Count) => Module7.Deallocate((void*) _Ptr, _Count, 16UL);
+  internal static unsafe void DeallocateEntries(std.acx* self, std.acp* _Ptr, ulong _Count) => Deallocate(_Ptr, _Count, 16UL);
 
   internal static unsafe std.acx* EntryVectorAllocator(std.acu* self) => (std.acx*) self;
 
@@ -634,7 +628,7 @@ internal partial class Module7
 
   internal static unsafe std.acx* EntryPairAllocator(std.acw* self) => (std.acx*) self;
 
-  internal static unsafe void DeallocateEntriesViaTraits(std.acz* self, std.acp* _Ptr, ulong _Count) => Module7.Deallocate((void*) _Ptr, _Count, 16UL);
+  internal static unsafe void DeallocateEntriesViaTraits(std.acz* self, std.acp* _Ptr, ulong _Count) => Deallocate(_Ptr, _Count, 16UL);
 
   internal static unsafe std.acp* ForwardEntryValue(std.acp* _Val) => _Val;
 
@@ -658,7 +652,7 @@ internal partial class Module7
 
   internal static unsafe ulong EntryAllocatorMaxSize(std.acx* self, std._Nil nil) => 1152921504606846975;
 
-  internal static unsafe std.acp* AllocateEntries(std.acx* self, ulong _Count) => (std.acp*) Module7.Allocate(_Count, 16UL, true);
+  internal static unsafe std.acp* AllocateEntries(std.acx* self, ulong _Count) => (std.acp*) Allocate(_Count, 16UL, true);
 
   internal static unsafe std.acp** EntryVectorData(std.acu* self) => (std.acp**) self;
 
@@ -670,7 +664,7 @@ internal partial class Module7
 
   internal static unsafe std.acv* EntryVectorStorage(std.acu* self) => (std.acv*) self;
 
-  internal static unsafe std.acp* AllocateEntriesViaTraits(std.acz* self, ulong _Count) => (std.acp*) Module7.Allocate(_Count, 16UL, true);
+  internal static unsafe std.acp* AllocateEntriesViaTraits(std.acz* self, ulong _Count) => (std.acp*) Allocate(_Count, 16UL, true);
 
   internal static unsafe std.acv* EntryPairStorage(std.acw* self) => (std.acv*) self;
 
@@ -699,7 +693,6 @@ internal partial class Module7
   /// </summary>
   internal static unsafe void ConstructWaypointFromName(std.acg* self, WaypointAttribute* _Ptr, e.fr* name, char** value)
   {
-    WaypointAttribute* memory = _Ptr;
     bool constructed = false;
     try
     {
@@ -708,13 +701,13 @@ internal partial class Module7
         constructed = true;
         return;
       }
-      Module7.SetWaypointAttribute(_Ptr, (char*) name, *(long*) value);
+      SetWaypointAttribute(_Ptr, (char*) name, *(long*) value);
       constructed = true;
     }
     finally
     {
       if (!constructed)
-        Module7.delete((void*) memory, (void*) _Ptr);
+        delete(_Ptr, _Ptr);
     }
   }
 
@@ -728,13 +721,12 @@ internal partial class Module7
   {
   }
 
-  internal static unsafe std.acp* MoveEntryRange(std.acr* self, std.acp* _First, std.acp* _Last, std.acp* _Ptr) => Module7.UninitializedMoveEntries(_First, _Last, _Ptr, (std.acx*) self);
+  internal static unsafe std.acp* MoveEntryRange(std.acr* self, std.acp* _First, std.acp* _Last, std.acp* _Ptr) => UninitializedMoveEntries(_First, _Last, _Ptr, (std.acx*) self);
 
   internal static unsafe std.acp* ConstEntryIteratorAddress(std.acm* self) => (std.acp*) *(long*) self;
 
   internal static unsafe void ConstructWaypointFromNameViaTraits(std.aci* _Al, WaypointAttribute* _Ptr, e.fr* name, char** value)
   {
-    WaypointAttribute* memory = _Ptr;
     bool constructed = false;
     try
     {
@@ -743,19 +735,18 @@ internal partial class Module7
         constructed = true;
         return;
       }
-      Module7.SetWaypointAttribute(_Ptr, (char*) name, *(long*) value);
+      SetWaypointAttribute(_Ptr, (char*) name, *(long*) value);
       constructed = true;
     }
     finally
     {
       if (!constructed)
-        Module7.delete((void*) memory, (void*) _Ptr);
+        delete(_Ptr, _Ptr);
     }
   }
 
   internal static unsafe void ConstructTraitsWaypointFromName(std.aci* self, WaypointAttribute* _Ptr, e.fr* name, char** value)
   {
-    WaypointAttribute* memory = _Ptr;
     bool constructed = false;
     try
     {
@@ -764,13 +755,13 @@ internal partial class Module7
         constructed = true;
         return;
       }
-      Module7.SetWaypointAttribute(_Ptr, (char*) name, *(long*) value);
+      SetWaypointAttribute(_Ptr, (char*) name, *(long*) value);
       constructed = true;
     }
     finally
     {
       if (!constructed)
-        Module7.delete((void*) memory, (void*) _Ptr);
+        delete(_Ptr, _Ptr);
     }
   }
 
@@ -859,11 +850,11 @@ internal partial class Module7
   /// </summary>
   internal static unsafe StructHeader* FirstListItem(LinkedList* list) => list != null ? (StructHeader*) *(long*) list : null;
 
-  internal static unsafe HWND__* _impGetHostDocumentWindow() => Module7.adsw_acadDocWnd();
+  internal static unsafe HWND__* _impGetHostDocumentWindow() => adsw_acadDocWnd();
 
   internal static unsafe Acad.ErrorStatus GetLayerTableRecord(AcDbLayerTableIterator* self, AcDbLayerTableRecord** pRecord, AcDb.OpenMode openMode, [MarshalAs(UnmanagedType.U1)] bool openErasedRec)
   {
-    return Module7.GetLayerIteratorRecord((AcDbSymbolTableIterator*) self, pRecord, openMode, openErasedRec);
+    return GetLayerIteratorRecord((AcDbSymbolTableIterator*) self, pRecord, openMode, openErasedRec);
   }
 
   /// <summary>
@@ -871,7 +862,7 @@ internal partial class Module7
   /// </summary>
   internal static int _impFlushCADDisplayTextBuffer()
   {
-    Module7.acedPostCommandPrompt();
+    acedPostCommandPrompt();
     return 1;
   }
 
@@ -887,7 +878,7 @@ internal partial class Module7
     AcDbObjectId* recordId,
     [MarshalAs(UnmanagedType.U1)] bool getErasedRec)
   {
-    return Module7.GetRecordIdAt((AcDbSymbolTable*) self, entryName, recordId, getErasedRec);
+    return GetRecordIdAt((AcDbSymbolTable*) self, entryName, recordId, getErasedRec);
   }
 
   internal static unsafe Acad.ErrorStatus GetLinetypeTable(
@@ -895,7 +886,7 @@ internal partial class Module7
     AcDbLinetypeTable** pTable,
     AcDb.OpenMode mode)
   {
-    return Module7.OpenLinetypeTable(self, pTable, mode);
+    return OpenLinetypeTable(self, pTable, mode);
   }
 
   /// <summary>
@@ -930,22 +921,22 @@ internal partial class Module7
   /// <summary>
   /// Returns the result of DeleteFileW, which is nonzero on success.
   /// </summary>
-  internal static unsafe int DeleteFile(char* lpFileName) => Module7.DeleteFileW(lpFileName);
+  internal static unsafe int DeleteFile(char* lpFileName) => DeleteFileW(lpFileName);
 
   /// <summary>
   /// A nonzero bFailIfExists leaves an existing target file alone, and the call fails.
   /// </summary>
-  internal static unsafe int CopyFile(char* lpExistingFileName, char* lpNewFileName, int bFailIfExists) => Module7.CopyFileW(lpExistingFileName, lpNewFileName, bFailIfExists);
+  internal static unsafe int CopyFile(char* lpExistingFileName, char* lpNewFileName, int bFailIfExists) => CopyFileW(lpExistingFileName, lpNewFileName, bFailIfExists);
 
   /// <summary>
   /// _N counts chars, so the byte length is _N * 2. Overlapping ranges are allowed.
   /// </summary>
-  internal static unsafe char* wmemmove(char* _S1, char* _S2, ulong _N) => (char*) Module7.memmove((void*) _S1, (void*) _S2, _N * 2UL);
+  internal static unsafe char* wmemmove(char* _S1, char* _S2, ulong _N) => (char*) memmove(_S1, _S2, _N * 2UL);
 
   /// <summary>
   /// A zero count returns _First1 without calling memmove.
   /// </summary>
-  internal static unsafe char* MoveChars(char* _First1, char* _First2, ulong _Count) => _Count != 0UL ? (char*) Module7.memmove((void*) _First1, (void*) _First2, _Count * 2UL) : _First1;
+  internal static unsafe char* MoveChars(char* _First1, char* _First2, ulong _Count) => _Count != 0UL ? (char*) memmove(_First1, _First2, _Count * 2UL) : _First1;
 
   internal static unsafe ulong CharAllocatorMaxSize(std.nm* self) => (ulong) long.MaxValue;
 
@@ -965,9 +956,9 @@ internal partial class Module7
   /// <summary>
   /// _Count is in chars, at 2 bytes each.
   /// </summary>
-  internal static unsafe char* AllocateChars(std.nm* self, ulong _Count) => (char*) Module7.Allocate(_Count, 2UL, true);
+  internal static unsafe char* AllocateChars(std.nm* self, ulong _Count) => (char*) Allocate(_Count, 2UL, true);
 
-  internal static unsafe char* AllocateStringChars(std.ni* self, ulong _Count) => (char*) Module7.Allocate(_Count, 2UL, true);
+  internal static unsafe char* AllocateStringChars(std.ni* self, ulong _Count) => (char*) Allocate(_Count, 2UL, true);
 
   /// <summary>
   /// A null slot is skipped. Otherwise the slot gets a copy of the pointer in *source, not of the
@@ -1041,9 +1032,9 @@ internal partial class Module7
   /// <summary>
   /// The 2-byte element size must match AllocateChars.
   /// </summary>
-  internal static unsafe void DeallocateChars(std.nm* self, char* _Ptr, ulong _Count) => Module7.Deallocate((void*) _Ptr, _Count, 2UL);
+  internal static unsafe void DeallocateChars(std.nm* self, char* _Ptr, ulong _Count) => Deallocate(_Ptr, _Count, 2UL);
 
-  internal static unsafe void DeallocateStringChars(std.ni* self, char* _Ptr, ulong _Count) => Module7.Deallocate((void*) _Ptr, _Count, 2UL);
+  internal static unsafe void DeallocateStringChars(std.ni* self, char* _Ptr, ulong _Count) => Deallocate(_Ptr, _Count, 2UL);
 
   internal static unsafe std.ni* StringAllocatorRef(std.mr* self) => (std.ni*) self;
 
@@ -1066,8 +1057,8 @@ internal partial class Module7
   /// </summary>
   internal static unsafe int _impDropCurrentSelectionSet([MarshalAs(UnmanagedType.U1)] bool queueCommand)
   {
-    Module7.acedSSSetFirst(null, null);
-    Module7.FlushCADGraphics();
+    acedSSSetFirst(null, null);
+    FlushCADGraphics();
     return 1;
   }
 }

@@ -8,11 +8,11 @@ internal unsafe partial class Module7
   /// </summary>
   internal static void SetWaypointAttribute(WaypointAttribute* attribute, char* key, char* value)
   {
-    Module7.CopyString(new string(key), attribute->Key, 32);
-    Module7.CopyString(new string(value), attribute->Value, 256);
+    CopyString(new string(key), attribute->Key, 32);
+    CopyString(new string(value), attribute->Value, 256);
   }
 
-  internal static void SetWaypointAttribute(WaypointAttribute* attribute, char* key, long value) => SetWaypointAttribute(attribute, key, (char*) value);
+  internal static void SetWaypointAttribute(WaypointAttribute* attribute, char* key, long value) => SetWaypointAttribute(attribute, key, (char*)value);
 
   /// <summary>
   /// Asks for x,y,bearing (a whole circle bearing in degrees) until a full reply starts the path.
@@ -27,7 +27,7 @@ internal unsafe partial class Module7
       if (count == 3)
       {
         sPoint point = new sPoint { x = values[0], y = values[1] };
-        Module7.StartPath(Path, VehicleID, CommandID, &point, Module7.WCB2R(values[2]));
+        StartPath(Path, VehicleID, CommandID, &point, WCB2R(values[2]));
         return 1;
       }
     }
@@ -64,7 +64,7 @@ internal unsafe partial class Module7
     sPoint next;
     if (steer == 0d)
     {
-      Module7.VectorEnd(&last->Point, distance, heading, &next);
+      VectorEnd(&last->Point, distance, heading, &next);
     }
     else
     {
@@ -72,11 +72,11 @@ internal unsafe partial class Module7
       int clockwise = steer < 0d ? 1 : 0;
       double toCentre = heading + (clockwise != 0 ? -Math.PI / 2d : Math.PI / 2d);
       sPoint centre;
-      Module7.VectorEnd(&last->Point, radius, toCentre, &centre);
-      Module7.ArcVectorEnd(&centre, radius, toCentre + Math.PI, clockwise, distance, &next);
+      VectorEnd(&last->Point, radius, toCentre, &centre);
+      ArcVectorEnd(&centre, radius, toCentre + Math.PI, clockwise, distance, &next);
       heading += (clockwise != 0 ? -distance : distance) / radius;
     }
-    Module7.AppendPathPoint(path, &next, Module7.modAngle(heading));
+    AppendPathPoint(path, &next, modAngle(heading));
   }
 
   /// <summary>
@@ -92,7 +92,7 @@ internal unsafe partial class Module7
       if (count == 2)
       {
         sPoint front = new sPoint { x = values[0], y = values[1] };
-        Module7.DragFrontAxle(*Path, &front);
+        DragFrontAxle(*Path, &front);
       }
     }
     return result == 0 ? 1 : result;
@@ -113,16 +113,16 @@ internal unsafe partial class Module7
       switch (subCommand)
       {
         case 1100:
-          result = Module7.DragDrive(&path, VehicleID, subCommand);
+          result = DragDrive(&path, VehicleID, subCommand);
           break;
         case 1102:
-          result = Module7.ClassicDrive(&path, VehicleID);
+          result = ClassicDrive(&path, VehicleID);
           break;
         case 1104:
-          result = Module7.RunScript(0, &path, VehicleID);
+          result = RunScript(0, &path, VehicleID);
           break;
         case 1112:
-          result = Module7.ParkDrive(&path, VehicleID);
+          result = ParkDrive(&path, VehicleID);
           break;
         default:
           result = -1;
@@ -133,7 +133,7 @@ internal unsafe partial class Module7
       subCommand = count == 1 ? (int) next : 0;
     }
     if (path != null)
-      Module7.AppendLListItem(&Module7.CurrentDrawingSettingsPtr()->Paths, &path->Header);
+      AppendLListItem(&CurrentDrawingSettingsPtr()->Paths, &path->Header);
     return result;
   }
 
@@ -144,14 +144,14 @@ internal unsafe partial class Module7
   private static int AskForNumbers(int PromptID, dt* reply, double* values, int max, out int count)
   {
     char* prompt = stackalloc char[250];
-    Module7.GetString(PromptID, prompt, 250, null, IntPtr.Zero, null, null);
+    GetString(PromptID, prompt, 250, null, IntPtr.Zero, null, null);
     count = 0;
-    int status = Module7.GetStringInput(1, prompt, reply);
+    int status = GetStringInput(1, prompt, reply);
     if (status == RTCAN)
       return -1;
     if (status != RTNORM || reply->Chars[0] == '\0')
       return 0;
-    count = Module7.ReadReplyNumbers(reply->Chars, values, max);
+    count = ReadReplyNumbers(reply->Chars, values, max);
     return 1;
   }
 }
