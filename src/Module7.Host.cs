@@ -82,7 +82,7 @@ internal unsafe partial class Module7
 	[return: MarshalAs(UnmanagedType.U1)]
 	private static unsafe bool ItemIteratorsDiffer(aeo* self, aeo* _Right)
 	{
-		return (byte)((*(long*)self != *(long*)_Right) ? 1 : 0) != 0;
+		return *(long*)self != *(long*)_Right;
 	}
 
 	private static unsafe aen* IncrementItemIterator(aen* self)
@@ -119,7 +119,7 @@ internal unsafe partial class Module7
 	/// </summary>
 	private static unsafe jw* MoveAssignString(jw* self, jw* _Right)
 	{
-		if (unchecked((nint)self) != unchecked((nint)_Right))
+		if (self != _Right)
 		{
 			FreeString(self, true, 0uL);
 			MoveString(self, _Right);
@@ -130,7 +130,7 @@ internal unsafe partial class Module7
 	[return: MarshalAs(UnmanagedType.U1)]
 	private static unsafe bool ItemIteratorsEqual(aeo* self, aeo* _Right)
 	{
-		return (byte)((*(long*)self == *(long*)_Right) ? 1 : 0) != 0;
+		return *(long*)self == *(long*)_Right;
 	}
 
 	private static unsafe aeo* IncrementConstItemIterator(aeo* self)
@@ -174,22 +174,22 @@ internal unsafe partial class Module7
 
 	private static unsafe CSavXml.XmlItem** GetItemStorage(aew* self)
 	{
-		return (CSavXml.XmlItem**)(void*)self;
+		return (CSavXml.XmlItem**)self;
 	}
 
 	private static unsafe CSavXml.XmlItem** GetItemStorageAlt(aew* self)
 	{
-		return (CSavXml.XmlItem**)(void*)self;
+		return (CSavXml.XmlItem**)self;
 	}
 
 	private static unsafe aex* GetStorageView(aew* self)
 	{
-		return (aex*)(void*)self;
+		return (aex*)self;
 	}
 
 	private static unsafe aey* GetAllocatorView(aew* self)
 	{
-		return (aey*)(void*)self;
+		return (aey*)self;
 	}
 
 	private static unsafe void OrphanItemRange(aev* self, CSavXml.XmlItem* first, CSavXml.XmlItem* last)
@@ -202,12 +202,12 @@ internal unsafe partial class Module7
 
 	private static unsafe aex* GetPairStorageView(afa* self)
 	{
-		return (aex*)(void*)self;
+		return (aex*)self;
 	}
 
 	private static unsafe aey* GetPairAllocatorView(afa* self)
 	{
-		return (aey*)(void*)self;
+		return (aey*)self;
 	}
 
 	private static unsafe void VerifyItemIteratorPair(aeo* self, aeo* other)
@@ -241,7 +241,7 @@ internal unsafe partial class Module7
 
 	private static unsafe aex* GetStorageViewAlt(aew* self)
 	{
-		return (aex*)(void*)self;
+		return (aex*)self;
 	}
 
 	private static unsafe void ReleaseItemStorage(aew* self)
@@ -276,7 +276,7 @@ internal unsafe partial class Module7
 
 	private static unsafe aex* GetPairStorageViewAlt(afa* self)
 	{
-		return (aex*)(void*)self;
+		return (aex*)self;
 	}
 
 	private static unsafe ulong GetAllocatorMaxSize(aey* self, _Nil unused)
@@ -295,7 +295,7 @@ internal unsafe partial class Module7
 
 	private static unsafe aey* GetAllocatorViewAlt(aew* self)
 	{
-		return (aey*)(void*)self;
+		return (aey*)self;
 	}
 
 	private static unsafe void DeallocateItemsAlt(afc* self, CSavXml.XmlItem* _Ptr, ulong _Count)
@@ -311,7 +311,7 @@ internal unsafe partial class Module7
 
 	private static unsafe aey* GetPairAllocatorViewAlt(afa* self)
 	{
-		return (aey*)(void*)self;
+		return (aey*)self;
 	}
 
 	private static unsafe ulong GetAllocatorMaxSizeAlt(afc* _Al)
@@ -345,7 +345,6 @@ internal unsafe partial class Module7
 	/// </summary>
 	private static unsafe void ConstructItem(aey* self, CSavXml.XmlItem* _Ptr, CSavXml.XmlItem* source)
 	{
-		CSavXml.XmlItem* ptr = _Ptr;
 		bool flag = false;
 		try
 		{
@@ -362,14 +361,13 @@ internal unsafe partial class Module7
 		{
 			if (!flag)
 			{
-				delete(ptr, _Ptr);
+				delete(_Ptr, _Ptr);
 			}
 		}
 	}
 
 	private static unsafe void ConstructItemFromValue(aey* self, CSavXml.XmlItem* _Ptr, CSavXml.XmlItem* source)
 	{
-		CSavXml.XmlItem* ptr = _Ptr;
 		bool flag = false;
 		try
 		{
@@ -386,7 +384,7 @@ internal unsafe partial class Module7
 		{
 			if (!flag)
 			{
-				delete(ptr, _Ptr);
+				delete(_Ptr, _Ptr);
 			}
 		}
 	}
@@ -423,7 +421,7 @@ internal unsafe partial class Module7
 
 	private static unsafe CSavXml.XmlItem* UninitializedCopyItems(aev* self, CSavXml.XmlItem* _First, CSavXml.XmlItem* _Last, CSavXml.XmlItem* _Ptr)
 	{
-		return CopyItems(_First, _Last, _Ptr, (aey*)(void*)self);
+		return CopyItems(_First, _Last, _Ptr, (aey*)self);
 	}
 
 	private static unsafe char* ForwardCharValue(char* _Val)
@@ -444,7 +442,7 @@ internal unsafe partial class Module7
 	[return: MarshalAs(UnmanagedType.U1)]
 	private static unsafe bool StringIteratorsEqual(aet* self, aet* _Right)
 	{
-		return (byte)((*(long*)self == *(long*)_Right) ? 1 : 0) != 0;
+		return *(long*)self == *(long*)_Right;
 	}
 
 	/// <summary>
@@ -483,17 +481,15 @@ internal unsafe partial class Module7
 	/// </summary>
 	private static unsafe int TranslateOpenMode(aff* self, int _Mode)
 	{
-		int num = 0;
-		int num2;
+		int num;
 		if ((_Mode & 1) != 0)
 		{
-			num2 = num;
+			num = 0;
 		}
 		else
 		{
-			num2 = 4;
+			num = 4;
 		}
-		num = num2;
 		if ((_Mode & 2) == 0)
 		{
 			num |= 2;
@@ -516,7 +512,6 @@ internal unsafe partial class Module7
 
 	private static unsafe void ConstructItemWithAllocator(afc* _Al, CSavXml.XmlItem* _Ptr, CSavXml.XmlItem* source)
 	{
-		CSavXml.XmlItem* ptr = _Ptr;
 		bool flag = false;
 		try
 		{
@@ -533,7 +528,7 @@ internal unsafe partial class Module7
 		{
 			if (!flag)
 			{
-				delete(ptr, _Ptr);
+				delete(_Ptr, _Ptr);
 			}
 		}
 	}
@@ -545,7 +540,6 @@ internal unsafe partial class Module7
 
 	private static unsafe void ConstructItemFromValueWithAllocator(afc* _Al, CSavXml.XmlItem* _Ptr, CSavXml.XmlItem* source)
 	{
-		CSavXml.XmlItem* ptr = _Ptr;
 		bool flag = false;
 		try
 		{
@@ -562,7 +556,7 @@ internal unsafe partial class Module7
 		{
 			if (!flag)
 			{
-				delete(ptr, _Ptr);
+				delete(_Ptr, _Ptr);
 			}
 		}
 	}
@@ -586,7 +580,6 @@ internal unsafe partial class Module7
 
 	private static unsafe void CopyConstructItem(afc* self, CSavXml.XmlItem* _Ptr, CSavXml.XmlItem* source)
 	{
-		CSavXml.XmlItem* ptr = _Ptr;
 		bool flag = false;
 		try
 		{
@@ -603,14 +596,13 @@ internal unsafe partial class Module7
 		{
 			if (!flag)
 			{
-				delete(ptr, _Ptr);
+				delete(_Ptr, _Ptr);
 			}
 		}
 	}
 
 	private static unsafe void MoveConstructItem(afc* self, CSavXml.XmlItem* _Ptr, CSavXml.XmlItem* source)
 	{
-		CSavXml.XmlItem* ptr = _Ptr;
 		bool flag = false;
 		try
 		{
@@ -627,7 +619,7 @@ internal unsafe partial class Module7
 		{
 			if (!flag)
 			{
-				delete(ptr, _Ptr);
+				delete(_Ptr, _Ptr);
 			}
 		}
 	}
@@ -710,16 +702,11 @@ internal unsafe partial class Module7
 	private static unsafe ushort NotEndOfFile(ushort* _Meta)
 	{
 		ushort num = *_Meta;
-		int num2;
 		if (num != ushort.MaxValue)
 		{
-			num2 = num;
+			return num;
 		}
-		else
-		{
-			num2 = 0;
-		}
-		return (ushort)num2;
+		return 0;
 	}
 
 	[return: MarshalAs(UnmanagedType.U2)]
@@ -731,13 +718,13 @@ internal unsafe partial class Module7
 	[return: MarshalAs(UnmanagedType.U1)]
 	private static unsafe bool CharsEqual(char* _Left, char* _Right)
 	{
-		return (byte)((*(ushort*)_Left == *(ushort*)_Right) ? 1 : 0) != 0;
+		return *(ushort*)_Left == *(ushort*)_Right;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
 	private static unsafe bool IntTypesEqual(ushort* _Left, ushort* _Right)
 	{
-		return (byte)((*_Left == *_Right) ? 1 : 0) != 0;
+		return *_Left == *_Right;
 	}
 
 	private static unsafe ushort ToIntType(char* _Ch)
@@ -796,7 +783,7 @@ internal unsafe partial class Module7
 	/// </summary>
 	private static unsafe jw* CopyAssignString(jw* self, jw* _Right)
 	{
-		if (unchecked((nint)self) != unchecked((nint)_Right))
+		if (self != _Right)
 		{
 			AssignSubstring(self, _Right, 0uL, ulong.MaxValue);
 		}
@@ -898,7 +885,7 @@ internal unsafe partial class Module7
 		{
 			return true;
 		}
-		return (byte)((GetAlignmentType(AlignmentId) == RequiredAlignmentType) ? 1 : 0) != 0;
+		return GetAlignmentType(AlignmentId) == RequiredAlignmentType;
 	}
 
 	/// <summary>
@@ -914,17 +901,16 @@ internal unsafe partial class Module7
 		{
 			objectId = alignmentStyles[new string(Name)];
 		}
-		catch (Exception ex)
+		catch (Exception)
 		{
 			try
 			{
-				ObjectId objectId2 = alignmentStyles.Add(new string(Name));
-				objectId = objectId2;
+				objectId = alignmentStyles.Add(new string(Name));
 				// The style is opened for read and then upgraded to write before its settings
 				// change. It is downgraded again afterwards so that the caller's transaction holds
 				// it for read only.
-				AlignmentStyle obj = (AlignmentStyle)tr.GetObject(objectId2, OpenMode.ForRead);
-				((DBObject)obj).UpgradeOpen();
+				AlignmentStyle obj = (AlignmentStyle)tr.GetObject(objectId, OpenMode.ForRead);
+				obj.UpgradeOpen();
 				// The same visibility is set for both the model and plan display of each
 				// component, so that the two views always match.
 				obj.GetDisplayStyleModel((AlignmentDisplayStyleType)3).Visible = false;
@@ -942,9 +928,9 @@ internal unsafe partial class Module7
 				obj.GetDisplayStyleModel((AlignmentDisplayStyleType)20).Visible = false;
 				obj.GetDisplayStylePlan((AlignmentDisplayStyleType)20).Visible = false;
 				obj.EnableRadiusSnap = true;
-				((DBObject)obj).DowngradeOpen();
+				obj.DowngradeOpen();
 			}
-			catch (Exception ex2)
+			catch (Exception)
 			{
 				// A style that was added before the failure may still exist, but its id is not
 				// returned.
@@ -990,15 +976,15 @@ internal unsafe partial class Module7
 
 	private static unsafe int CompareWithCString(AcString* text, ew* csw)
 	{
-		char* buf = GetCStringData((ex*)(void*)csw);
+		char* buf = GetCStringData((ex*)csw);
 		return CompareAcString(text, buf);
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
 	private static unsafe bool CStringMatches(ew* csw, AcString* acs)
 	{
-		char* buf = GetCStringData((ex*)(void*)csw);
-		return (byte)((CompareAcString(acs, buf) == 0) ? 1 : 0) != 0;
+		char* buf = GetCStringData((ex*)csw);
+		return CompareAcString(acs, buf) == 0;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
