@@ -16,7 +16,7 @@ static unsafe partial class Module7
 
 	internal static void DeallocateChars(std.nl* allocator, sbyte* _Ptr, ulong _Count)
 	{
-		Deallocate((void*)_Ptr, _Count, 1ul);
+		Deallocate(_Ptr, _Count, 1ul);
 	}
 
 	internal static std.nl* AssignAllocatorNl(std.nl* self, std.nl* other)
@@ -240,16 +240,16 @@ static unsafe partial class Module7
 		FreeXmlAttributeStrings(attribute);
 		// Bit 0 of flags asks for the memory to be freed after destruction as well.
 		if ((flags & 1u) != 0u)
-			delete((void*)attribute, 32ul);
-		return (void*)attribute;
+			delete(attribute, 32ul);
+		return attribute;
 	}
 
 	internal static void* DeletePlotProperty(AcDMMEPlotProperty* property, uint flags)
 	{
 		FreePlotPropertyStrings(property);
 		if ((flags & 1u) != 0u)
-			delete((void*)property, 64ul);
-		return (void*)property;
+			delete(property, 64ul);
+		return property;
 	}
 
 	internal static std.my* MoveConstructString(std.my* self, std.my* _Right)
@@ -405,7 +405,7 @@ static unsafe partial class Module7
 
 	internal static double RoundDouble(double Value, int Decimals)
 	{
-		double scale = System.Math.Pow(10d, (double)Decimals);
+		double scale = System.Math.Pow(10d, Decimals);
 		Value = scale * Value;
 		// Rounds half away from zero at the scaled value: with Decimals = 2, 1.005 can land on
 		// 100.49999 after scaling and round to 1.00, while -2.5 with Decimals = 0 gives -3.
@@ -459,7 +459,7 @@ static unsafe partial class Module7
 
 	internal static double PowInt(double _Left, int _Right)
 	{
-		return System.Math.Pow(_Left, (double)_Right);
+		return System.Math.Pow(_Left, _Right);
 	}
 
 	internal static void NoOperation()
