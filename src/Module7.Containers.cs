@@ -951,7 +951,7 @@ internal partial class Module7
   /// <summary>
   /// This is one less than long.MaxValue, the char allocator's limit.
   /// </summary>
-  internal static unsafe ulong StringMaxSize(std.jw* self) => 9223372036854775806;
+  internal static unsafe ulong StringMaxSize(std.wstring* self) => 9223372036854775806;
 
   /// <summary>
   /// _Count is in chars, at 2 bytes each.

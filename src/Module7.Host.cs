@@ -117,7 +117,7 @@ internal unsafe partial class Module7
 	/// The target is cleared before the move only when self and _Right are different strings, so
 	/// moving a string onto itself leaves it unchanged.
 	/// </summary>
-	private static unsafe jw* MoveAssignString(jw* self, jw* _Right)
+	private static unsafe wstring* MoveAssignString(wstring* self, wstring* _Right)
 	{
 		if (self != _Right)
 		{
@@ -737,7 +737,7 @@ internal unsafe partial class Module7
 		return ushort.MaxValue;
 	}
 
-	private static unsafe jw* ForwardString(jw* _Arg)
+	private static unsafe wstring* ForwardString(wstring* _Arg)
 	{
 		return _Arg;
 	}
@@ -772,7 +772,7 @@ internal unsafe partial class Module7
 	{
 	}
 
-	private static unsafe jw* AssignString(jw* self, jw* _Right)
+	private static unsafe wstring* AssignString(wstring* self, wstring* _Right)
 	{
 		return AssignSubstring(self, _Right, 0uL, ulong.MaxValue);
 	}
@@ -781,7 +781,7 @@ internal unsafe partial class Module7
 	/// Skipping the copy when self and _Right are the same string avoids reading from a source that
 	/// is being overwritten at the same time.
 	/// </summary>
-	private static unsafe jw* CopyAssignString(jw* self, jw* _Right)
+	private static unsafe wstring* CopyAssignString(wstring* self, wstring* _Right)
 	{
 		if (self != _Right)
 		{

@@ -139,8 +139,8 @@ internal struct CSavXml
     [StructLayout(LayoutKind.Sequential, Size = 80)]
     internal struct XmlItem
     {
-        internal std.jw Name;
-        internal std.jw Value;
+        internal std.wstring Name;
+        internal std.wstring Value;
     }
 }
 

@@ -17,7 +17,7 @@ namespace std
 
     /// <summary>A wide string: its chars, their count and the room allocated.</summary>
     [StructLayout(LayoutKind.Sequential, Size = 32)]
-    internal unsafe struct jw { internal char* Ptr; internal ulong Size; internal ulong Res; }
+    internal unsafe struct wstring { internal char* Ptr; internal ulong Size; internal ulong Res; }
 
     [StructLayout(LayoutKind.Sequential, Size = 32)]
     internal unsafe struct my { internal char* Ptr; internal ulong Size; internal ulong Res; }
@@ -420,7 +420,7 @@ internal unsafe partial class Module7
     }
 
     /// <summary>Assigns count chars of right from pos (as many as there are).</summary>
-    internal static std.jw* AssignSubstring(std.jw* self, std.jw* right, ulong pos, ulong count)
+    internal static std.wstring* AssignSubstring(std.wstring* self, std.wstring* right, ulong pos, ulong count)
     {
         ulong n = Math.Min(count, right->Size - Math.Min(pos, right->Size));
         char* chars = (char*)@new((n + 1) * 2);
@@ -431,13 +431,13 @@ internal unsafe partial class Module7
         return self;
     }
 
-    internal static void FreeString(std.jw* self, bool built, ulong size)
+    internal static void FreeString(std.wstring* self, bool built, ulong size)
     {
         delete(self->Ptr);
         *self = default;
     }
 
-    internal static void MoveString(std.jw* self, std.jw* right)
+    internal static void MoveString(std.wstring* self, std.wstring* right)
     {
         *self = *right;
         *right = default;

@@ -264,6 +264,6 @@ public unsafe class ContainersTests
         Module7.ConstructCharPointer((std.nm*)null, null, &chars);
         Assert.Equal("abc", new string(slot));
         Module7.DeallocateChars((std.nm*)null, chars, 4ul);
-        Assert.Equal(9223372036854775806ul, Module7.StringMaxSize((std.jw*)null));
+        Assert.Equal(9223372036854775806ul, Module7.StringMaxSize((std.wstring*)null));
     }
 }

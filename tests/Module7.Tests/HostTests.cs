@@ -29,16 +29,16 @@ public unsafe class HostTests
 
     private static (int, string) R(int status, dt* reply) => (status, new string(reply->Chars));
 
-    private static jw S(string text)
+    private static wstring S(string text)
     {
         fixed (char* c = text)
         {
-            jw s = default, source = new jw { Ptr = c, Size = (ulong)text.Length };
+            wstring s = default, source = new wstring { Ptr = c, Size = (ulong)text.Length };
             return *AssignSubstring(&s, &source, 0, ulong.MaxValue);
         }
     }
 
-    private static string T(jw* s) => new string(s->Ptr, 0, (int)s->Size);
+    private static string T(wstring* s) => new string(s->Ptr, 0, (int)s->Size);
 
     private static string T(Item* item) => T(&item->Name) + T(&item->Value);
 
@@ -248,14 +248,14 @@ public unsafe class HostTests
         ((delegate*<aev*, void>)F("ReleaseItems"))(&v);
         Assert.True(v.First == null && v.Last == null && ((delegate*<Item*, uint, void*>)F("DeleteItem"))(&b, 0u) == &b && b.Name.Ptr == null);
 
-        var assign = (delegate*<jw*, jw*, jw*>)F("AssignString");
-        var move = (delegate*<jw*, jw*, jw*>)F("MoveAssignString");
-        jw left = S("left"), right = S("right");
+        var assign = (delegate*<wstring*, wstring*, wstring*>)F("AssignString");
+        var move = (delegate*<wstring*, wstring*, wstring*>)F("MoveAssignString");
+        wstring left = S("left"), right = S("right");
         move(&left, &right);
         move(&left, &left);
         Assert.True(T(&left) == "right" && right.Ptr == null);
         assign(&right, &left);
-        ((delegate*<jw*, jw*, jw*>)F("CopyAssignString"))(&right, &right);
+        ((delegate*<wstring*, wstring*, wstring*>)F("CopyAssignString"))(&right, &right);
         assign(&left, &left);
         Assert.True(T(&left) == "right" && T(&right) == "right" && right.Ptr != left.Ptr);
 
