@@ -118,7 +118,7 @@ internal unsafe partial class Module7
 		{
 			prompt = prompt.TrimEnd(' ', ':') + " [" + keywords + "]: ";
 		}
-		dt reply;
+		ReplyBuffer reply;
 		while (true)
 		{
 			fixed (char* p = prompt)
@@ -228,7 +228,7 @@ internal unsafe partial class Module7
 	internal static int StartScriptCommand(DrawingSettings* Dwg)
 	{
 		char* prompt = stackalloc char[250];
-		dt reply;
+		ReplyBuffer reply;
 		if (GetStringInput(1, GetString(2004, prompt, 250, null, IntPtr.Zero, null, null), &reply) != RTNORM)
 		{
 			return -1;

@@ -21,7 +21,7 @@ internal unsafe partial class Module7
   internal static int PositionVehicleCommand(PathHeader** Path, ObjectMapEntry* VehicleID, int CommandID)
   {
     double* values = stackalloc double[3];
-    dt reply;
+    ReplyBuffer reply;
     while (AskForNumbers(2001, &reply, values, 3, out int count) == 1)
     {
       if (count == 3)
@@ -42,7 +42,7 @@ internal unsafe partial class Module7
   {
     PathHeader* header = (PathHeader*) path;
     double* values = stackalloc double[2];
-    dt reply;
+    ReplyBuffer reply;
     int result;
     while ((result = AskForNumbers(2002, &reply, values, 2, out int count)) == 1)
     {
@@ -85,7 +85,7 @@ internal unsafe partial class Module7
   internal static int DragDriveCommand(PathHeader** Path, int SubCommand)
   {
     double* values = stackalloc double[2];
-    dt reply;
+    ReplyBuffer reply;
     int result;
     while ((result = AskForNumbers(2003, &reply, values, 2, out int count)) == 1)
     {
@@ -106,7 +106,7 @@ internal unsafe partial class Module7
   {
     PathHeader* path = null;
     double next;
-    dt reply;
+    ReplyBuffer reply;
     int result;
     while (true)
     {
@@ -141,7 +141,7 @@ internal unsafe partial class Module7
   /// Asks with the prompt of PromptID and reads up to max numbers from the reply. Returns 1 for a
   /// reply, 0 for an empty one and -1 at the end of input.
   /// </summary>
-  private static int AskForNumbers(int PromptID, dt* reply, double* values, int max, out int count)
+  private static int AskForNumbers(int PromptID, ReplyBuffer* reply, double* values, int max, out int count)
   {
     char* prompt = stackalloc char[250];
     GetString(PromptID, prompt, 250, null, IntPtr.Zero, null, null);

@@ -15,21 +15,21 @@ internal unsafe partial class Module7
 		return UserSelectObject(ForVerticalClearance, ForBodyImport, Options, PromptID, ErrTextID, 0, null, Option, FollowPts, PickedPoint, PickedPath, null, PickedObject, null, PickedBlockName);
 	}
 
-	private static unsafe int GetKeywordInput(char* pszPrompt, dt* buf)
+	private static unsafe int GetKeywordInput(char* pszPrompt, ReplyBuffer* buf)
 	{
-		// The buffer behind dt must hold at least 1024 characters, because that length is passed
+		// The buffer behind ReplyBuffer must hold at least 1024 characters, because that length is passed
 		// on as the limit for the reply.
 		return acedGetKword(pszPrompt, (char*)buf, 1024uL);
 	}
 
-	private static unsafe int GetStringInput(int cronly, char* prompt, dt* buf)
+	private static unsafe int GetStringInput(int cronly, char* prompt, ReplyBuffer* buf)
 	{
-		// The 1024-character limit applies here as well, so a smaller dt buffer would be overrun
+		// The 1024-character limit applies here as well, so a smaller ReplyBuffer buffer would be overrun
 		// by a long reply.
 		return acedGetString(cronly, prompt, (char*)buf, 1024uL);
 	}
 
-	private static unsafe int GetRawInput(dt* buf)
+	private static unsafe int GetRawInput(ReplyBuffer* buf)
 	{
 		// The 1024-character limit applies here as well.
 		return acedGetInput((char*)buf, 1024uL);

@@ -126,7 +126,7 @@ namespace e
 namespace i
 {
     /// <summary>A reply buffer.</summary>
-    internal unsafe struct dt { internal fixed char Chars[1024]; }
+    internal unsafe struct ReplyBuffer { internal fixed char Chars[1024]; }
 
     internal unsafe struct afr { internal void* Ptr; }
     internal unsafe struct afs { internal void* Ptr; }

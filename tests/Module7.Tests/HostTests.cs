@@ -27,7 +27,7 @@ public unsafe class HostTests
         return written;
     }
 
-    private static (int, string) R(int status, dt* reply) => (status, new string(reply->Chars));
+    private static (int, string) R(int status, ReplyBuffer* reply) => (status, new string(reply->Chars));
 
     private static wstring S(string text)
     {
@@ -78,10 +78,10 @@ public unsafe class HostTests
     [Fact]
     public void Input()
     {
-        var keyword = (delegate*<char*, dt*, int>)F("GetKeywordInput");
-        var text = (delegate*<int, char*, dt*, int>)F("GetStringInput");
-        var raw = (delegate*<dt*, int>)F("GetRawInput");
-        dt buf;
+        var keyword = (delegate*<char*, ReplyBuffer*, int>)F("GetKeywordInput");
+        var text = (delegate*<int, char*, ReplyBuffer*, int>)F("GetStringInput");
+        var raw = (delegate*<ReplyBuffer*, int>)F("GetRawInput");
+        ReplyBuffer buf;
         Reply("Yes please\n\nhello world\nhello world\n");
         fixed (char* p = "Go? ")
         {
