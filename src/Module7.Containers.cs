@@ -22,7 +22,7 @@ internal partial class Module7
 
   internal static unsafe AcUniqueString** ForwardUniqueString(AcUniqueString** _Arg) => _Arg;
 
-  internal static unsafe void ClearPointerArray(qc* self) => ClearArray(self, 0);
+  internal static unsafe void ClearPointerArray(PointerArray* self) => ClearArray(self, 0);
 
   /// <summary>
   /// Copies nCount raw pointers into a buffer that holds nBufLen of them. When bSameBuffer is set,
@@ -85,7 +85,7 @@ internal partial class Module7
   /// The first 8 bytes of self hold the base pointer, and each slot is 8 bytes, so index 3 gives
   /// base + 24. There is no range check here, so the caller keeps index within the array.
   /// </summary>
-  internal static unsafe void** PointerArrayElementAt(qc* self, int index) => (void**) ((long) index * 8L + *(long*) self);
+  internal static unsafe void** PointerArrayElementAt(PointerArray* self, int index) => (void**) ((long) index * 8L + *(long*) self);
 
   internal static unsafe Acad.ErrorStatus GetBlockTableRecord(AcDbBlockTableIterator* self, AcDbBlockTableRecord** pRecord, AcDb.OpenMode openMode, [MarshalAs(UnmanagedType.U1)] bool openErasedRec)
   {
@@ -429,7 +429,7 @@ internal partial class Module7
   {
   }
 
-  internal static unsafe void ClearObjectIdArray(jb* self) => ClearArray(self, 0);
+  internal static unsafe void ClearObjectIdArray(ObjectIdArray* self) => ClearArray(self, 0);
 
   internal static unsafe void SkipObjectIdBufferCopy(
     [MarshalAs(UnmanagedType.U1)] bool bSameBuffer,

@@ -127,30 +127,30 @@ static unsafe partial class Module7
 		return 0;
 	}
 
-	internal static void ClearWideStringArray(jc* array)
+	internal static void ClearWideStringArray(WideStringArray* array)
 	{
 		ClearArray(array, 0);
 	}
 
-	internal static AcDMMWideString* WideStringArrayAt(jc* array, int index)
+	internal static AcDMMWideString* WideStringArrayAt(WideStringArray* array, int index)
 	{
 		// Elements are 24 bytes apart from the data pointer stored first in the array, and index
 		// is not bounds-checked.
 		return (AcDMMWideString*)(*(long*)array + index * 24L);
 	}
 
-	internal static jc* ConstructWideStringArray(jc* array)
+	internal static WideStringArray* ConstructWideStringArray(WideStringArray* array)
 	{
 		InitArray(array, 0);
 		return array;
 	}
 
-	internal static void ClearAttributeArray(qg* array)
+	internal static void ClearAttributeArray(XmlAttributeArray* array)
 	{
 		ClearArray(array, 0);
 	}
 
-	internal static qg* AssignAttributeArray(qg* array, qg* source)
+	internal static XmlAttributeArray* AssignAttributeArray(XmlAttributeArray* array, XmlAttributeArray* source)
 	{
 		// Assigning an array to itself is skipped.
 		if (array != source)
@@ -158,18 +158,18 @@ static unsafe partial class Module7
 		return array;
 	}
 
-	internal static void ClearPlotPropertyArray(qh* array)
+	internal static void ClearPlotPropertyArray(PlotPropertyArray* array)
 	{
 		ClearArray(array, 0);
 	}
 
-	internal static AcDMMEPlotProperty* PlotPropertyArrayAt(qh* array, int index)
+	internal static AcDMMEPlotProperty* PlotPropertyArrayAt(PlotPropertyArray* array, int index)
 	{
 		// Elements are 64 bytes apart, and index is not bounds-checked.
 		return (AcDMMEPlotProperty*)(*(long*)array + index * 64L);
 	}
 
-	internal static qh* ConstructPlotPropertyArray(qh* array)
+	internal static PlotPropertyArray* ConstructPlotPropertyArray(PlotPropertyArray* array)
 	{
 		InitArray(array, 0);
 		return array;
@@ -895,28 +895,28 @@ static unsafe partial class Module7
 
 	internal static void DestroyGsKernelDescriptor(AcGsKernelDescriptor* descriptor)
 	{
-		ClearArray((qf*)descriptor, 0);
+		ClearArray((KernelDescriptorArray*)descriptor, 0);
 	}
 
-	internal static void ReleaseViewportTableHolder(acb* holder)
+	internal static void ReleaseViewportTableHolder(ViewportTableHolder* holder)
 	{
 		// Release is called only when the held pointer is not null.
 		if (*(long*)holder != 0L)
-			CloseViewportTable((acc*)holder);
+			CloseViewportTable((ViewportTablePointer*)holder);
 	}
 
-	internal static void ReleaseViewportTablePointer(acc* pointer)
+	internal static void ReleaseViewportTablePointer(ViewportTablePointer* pointer)
 	{
 		if (*(long*)pointer != 0L)
 			CloseViewportTable(pointer);
 	}
 
-	internal static AcDbViewportTable* GetViewportTable(acc* pointer)
+	internal static AcDbViewportTable* GetViewportTable(ViewportTablePointer* pointer)
 	{
 		return *(AcDbViewportTable**)pointer;
 	}
 
-	internal static AcDbViewportTable* GetViewportTableObject(acc* pointer)
+	internal static AcDbViewportTable* GetViewportTableObject(ViewportTablePointer* pointer)
 	{
 		return *(AcDbViewportTable**)pointer;
 	}
@@ -928,10 +928,10 @@ static unsafe partial class Module7
 
 	internal static void DestroyGiKernelDescriptor(AcGiKernelDescriptor* descriptor)
 	{
-		ClearArray((qf*)descriptor, 0);
+		ClearArray((KernelDescriptorArray*)descriptor, 0);
 	}
 
-	internal static void DestroyKernelDescriptor(qf* descriptor)
+	internal static void DestroyKernelDescriptor(KernelDescriptorArray* descriptor)
 	{
 		ClearArray(descriptor, 0);
 	}

@@ -56,12 +56,12 @@ internal unsafe struct AcRxClass
 }
 
 // AcArray-shaped holders: the elements, the count allocated, the count in use and the growth step.
-internal unsafe struct jc { internal void* Data; internal int Physical; internal int Logical; internal int Grow; }
-internal unsafe struct qg { internal void* Data; internal int Physical; internal int Logical; internal int Grow; }
-internal unsafe struct qh { internal void* Data; internal int Physical; internal int Logical; internal int Grow; }
-internal unsafe struct qc { internal void* Data; internal int Physical; internal int Logical; internal int Grow; }
-internal unsafe struct jb { internal void* Data; internal int Physical; internal int Logical; internal int Grow; }
-internal unsafe struct qf { internal void* Data; internal int Physical; internal int Logical; internal int Grow; }
+internal unsafe struct WideStringArray { internal void* Data; internal int Physical; internal int Logical; internal int Grow; }
+internal unsafe struct XmlAttributeArray { internal void* Data; internal int Physical; internal int Logical; internal int Grow; }
+internal unsafe struct PlotPropertyArray { internal void* Data; internal int Physical; internal int Logical; internal int Grow; }
+internal unsafe struct PointerArray { internal void* Data; internal int Physical; internal int Logical; internal int Grow; }
+internal unsafe struct ObjectIdArray { internal void* Data; internal int Physical; internal int Logical; internal int Grow; }
+internal unsafe struct KernelDescriptorArray { internal void* Data; internal int Physical; internal int Logical; internal int Grow; }
 internal unsafe struct AcGsKernelDescriptor { internal void* Data; internal int Physical; internal int Logical; internal int Grow; }
 internal unsafe struct AcGiKernelDescriptor { internal void* Data; internal int Physical; internal int Logical; internal int Grow; }
 
@@ -196,12 +196,12 @@ internal unsafe struct resbuf
     internal resbuf* Next;
 }
 
-internal unsafe struct acb
+internal unsafe struct ViewportTableHolder
 {
     internal AcDbViewportTable* Table;
 }
 
-internal unsafe struct acc
+internal unsafe struct ViewportTablePointer
 {
     internal AcDbViewportTable* Table;
 }
@@ -249,36 +249,36 @@ internal unsafe partial class Module7
         return Acad.ErrorStatus.eOk;
     }
 
-    internal static void InitArray(jc* array, int unused)
+    internal static void InitArray(WideStringArray* array, int unused)
     {
-        *array = new jc { Grow = 8 };
+        *array = new WideStringArray { Grow = 8 };
     }
 
-    internal static void InitArray(qh* array, int unused)
+    internal static void InitArray(PlotPropertyArray* array, int unused)
     {
-        *array = new qh { Grow = 8 };
+        *array = new PlotPropertyArray { Grow = 8 };
     }
 
     /// <summary>Frees an AcArray-shaped holder's elements and empties it.</summary>
-    private static void FreeArray(jc* array)
+    private static void FreeArray(WideStringArray* array)
     {
         delete(array->Data);
         array->Data = null;
         array->Physical = array->Logical = 0;
     }
 
-    internal static void ClearArray(jc* array, int unused) => FreeArray(array);
+    internal static void ClearArray(WideStringArray* array, int unused) => FreeArray(array);
 
-    internal static void ClearArray(qg* array, int unused) => FreeArray((jc*)array);
+    internal static void ClearArray(XmlAttributeArray* array, int unused) => FreeArray((WideStringArray*)array);
 
-    internal static void ClearArray(qh* array, int unused) => FreeArray((jc*)array);
+    internal static void ClearArray(PlotPropertyArray* array, int unused) => FreeArray((WideStringArray*)array);
 
-    internal static void ClearArray(qf* array, int unused) => FreeArray((jc*)array);
+    internal static void ClearArray(KernelDescriptorArray* array, int unused) => FreeArray((WideStringArray*)array);
 
     /// <summary>Replaces the elements of array with a copy of those of source (32 bytes each), each with its own Name and Value.</summary>
-    internal static void CopyArray(qg* array, qg* source)
+    internal static void CopyArray(XmlAttributeArray* array, XmlAttributeArray* source)
     {
-        FreeArray((jc*)array);
+        FreeArray((WideStringArray*)array);
         ulong bytes = (ulong)source->Logical * 32ul;
         array->Data = @new(bytes);
         memmove(array->Data, source->Data, bytes);
@@ -315,7 +315,7 @@ internal unsafe partial class Module7
         property->Name = property->Value = null;
     }
 
-    internal static void CloseViewportTable(acc* pointer)
+    internal static void CloseViewportTable(ViewportTablePointer* pointer)
     {
         pointer->Table = null;
     }
@@ -419,9 +419,9 @@ internal unsafe partial class Module7
         return rxClass->Parent;
     }
 
-    internal static void ClearArray(qc* array, int unused) => FreeArray((jc*)array);
+    internal static void ClearArray(PointerArray* array, int unused) => FreeArray((WideStringArray*)array);
 
-    internal static void ClearArray(jb* array, int unused) => FreeArray((jc*)array);
+    internal static void ClearArray(ObjectIdArray* array, int unused) => FreeArray((WideStringArray*)array);
 
     internal static Acad.ErrorStatus GetIteratorRecord(AcDbSymbolTableIterator* iterator, AcDbSymbolTableRecord** record, AcDb.OpenMode mode, bool openErased)
     {

@@ -154,10 +154,10 @@ public unsafe class ContainersTests
         Assert.True(Module7.InitObjectId(&id, (AcDbStub*)9)->Stub == (AcDbStub*)9);
         Assert.True(Module7.SetObjectIdStub(&id, null)->Stub == null);
 
-        qc pointers = new qc { Data = Module7.@new(32ul), Physical = 4, Logical = 4 };
+        PointerArray pointers = new PointerArray { Data = Module7.@new(32ul), Physical = 4, Logical = 4 };
         Assert.True(Module7.PointerArrayElementAt(&pointers, 3) == (byte*)pointers.Data + 24);
         Module7.ClearPointerArray(&pointers);
-        jb ids = new jb { Data = Module7.@new(16ul), Physical = 2, Logical = 2 };
+        ObjectIdArray ids = new ObjectIdArray { Data = Module7.@new(16ul), Physical = 2, Logical = 2 };
         Module7.ClearObjectIdArray(&ids);
         Assert.True(pointers.Data == null && pointers.Logical == 0 && ids.Data == null && ids.Physical == 0);
     }

@@ -182,10 +182,10 @@ public unsafe class UtilitiesTests
 	[Fact]
 	public void HostArraysAndTables()
 	{
-		jc ws;
-		qh pp;
+		WideStringArray ws;
+		PlotPropertyArray pp;
 		Assert.True(ConstructWideStringArray(&ws) == &ws && ws.Grow == 8 && ConstructPlotPropertyArray(&pp) == &pp && pp.Grow == 8);
-		ws = new jc { Data = @new(48), Logical = 2 };
+		ws = new WideStringArray { Data = @new(48), Logical = 2 };
 		pp.Data = @new(64);
 		Assert.True(WideStringArrayAt(&ws, 1) == (byte*)ws.Data + 24);
 		ClearWideStringArray(&ws);
@@ -194,7 +194,7 @@ public unsafe class UtilitiesTests
 		AcDMMXMLAttribute* items = (AcDMMXMLAttribute*)@new(64);
 		items[1].Name = W("n");
 		items[1].Value = W("v");
-		qg a = new qg { Data = items, Physical = 4, Logical = 2 }, b = default;
+		XmlAttributeArray a = new XmlAttributeArray { Data = items, Physical = 4, Logical = 2 }, b = default;
 		Assert.True(AssignAttributeArray(&a, &a) == &a && a.Data == items && AssignAttributeArray(&b, &a) == &b && b.Data != items && ((AcDMMXMLAttribute*)b.Data)[1].Name != items[1].Name);
 		Assert.True(DeleteXmlAttribute(&items[1], 0) == &items[1] && items[1].Name == null && items[1].Value == null && S(((AcDMMXMLAttribute*)b.Data)[1].Value) == "v");
 		AcDMMEPlotProperty* pr = (AcDMMEPlotProperty*)@new(64);
@@ -206,8 +206,8 @@ public unsafe class UtilitiesTests
 		AcDbViewportTable table = new AcDbViewportTable { Records = rs, Count = 2 };
 		AcDbViewportTableRecord* record = null;
 		Assert.Equal((Acad.ErrorStatus.eOk, Acad.ErrorStatus.eKeyNotFound), (GetViewportTableRecord(&table, W("SIDE"), &record, 0, false), GetViewportTableRecord(&table, W("Top"), null, 0, false)));
-		acc held = new acc { Table = &table };
-		acb hd = new acb { Table = &table };
+		ViewportTablePointer held = new ViewportTablePointer { Table = &table };
+		ViewportTableHolder hd = new ViewportTableHolder { Table = &table };
 		Assert.True(record == &rs[1] && GetViewportTable(&held) == &table);
 		ReleaseViewportTablePointer(&held);
 		ReleaseViewportTableHolder(&hd);
