@@ -149,7 +149,7 @@ internal partial class Module7
     return -1;
   }
 
-  internal static unsafe void TidyWaypointVector(std.du* self)
+  internal static unsafe void TidyWaypointVector(std.WaypointVector* self)
   {
     FreeWaypointVector(self);
   }
@@ -168,7 +168,7 @@ internal partial class Module7
   {
   }
 
-  internal static unsafe void DestroyWaypointRange(std.du* self, WaypointAttribute* _First, WaypointAttribute* _Last)
+  internal static unsafe void DestroyWaypointRange(std.WaypointVector* self, WaypointAttribute* _First, WaypointAttribute* _Last)
   {
   }
 
@@ -189,7 +189,7 @@ internal partial class Module7
 
   internal static unsafe std.acg* ForwardWaypointAllocator(std.acg* self) => self;
 
-  internal static unsafe void OrphanWaypointRange(std.du* self, WaypointAttribute* first, WaypointAttribute* last)
+  internal static unsafe void OrphanWaypointRange(std.WaypointVector* self, WaypointAttribute* first, WaypointAttribute* last)
   {
   }
 
@@ -197,7 +197,7 @@ internal partial class Module7
   /// Largest element count whose byte size fits in 64 bits at 576 bytes each: (2^64 - 1) / 576 =
   /// 32025597350190193.
   /// </summary>
-  internal static unsafe ulong WaypointVectorMaxSize(std.du* self) => 32025597350190193;
+  internal static unsafe ulong WaypointVectorMaxSize(std.WaypointVector* self) => 32025597350190193;
 
   internal static unsafe std.aci* ForwardWaypointTraits(std.aci* self) => self;
 
@@ -286,7 +286,7 @@ internal partial class Module7
   }
 
   internal static unsafe WaypointAttribute* MoveWaypointRange(
-    std.du* self,
+    std.WaypointVector* self,
     WaypointAttribute* _First,
     WaypointAttribute* _Last,
     WaypointAttribute* _Ptr)
@@ -574,13 +574,13 @@ internal partial class Module7
 
   internal static unsafe std.acp* ConstEntryIteratorTarget(std.acm* self) => (std.acp*) *(long*) self;
 
-  internal static unsafe std.acm* BeginOfEntryVector(std.acr* self, std.acm* result)
+  internal static unsafe std.acm* BeginOfEntryVector(std.EntryVector* self, std.acm* result)
   {
     *(long*) result = *(long*) self;
     return result;
   }
 
-  internal static unsafe void TidyEntryVector(std.acr* self) => FreeEntryVector(self);
+  internal static unsafe void TidyEntryVector(std.EntryVector* self) => FreeEntryVector(self);
 
   internal static unsafe std.acp* ForwardEntry(std.acp* _Val) => _Val;
 
@@ -622,7 +622,7 @@ internal partial class Module7
   {
   }
 
-  internal static unsafe void DestroyEntryRange(std.acr* self, std.acp* _First, std.acp* _Last)
+  internal static unsafe void DestroyEntryRange(std.EntryVector* self, std.acp* _First, std.acp* _Last)
   {
   }
 
@@ -638,7 +638,7 @@ internal partial class Module7
 
   internal static unsafe std.acx* ForwardEntryAllocator(std.acx* self) => self;
 
-  internal static unsafe void OrphanEntryRange(std.acr* self, std.acp* first, std.acp* last)
+  internal static unsafe void OrphanEntryRange(std.EntryVector* self, std.acp* first, std.acp* last)
   {
   }
 
@@ -646,7 +646,7 @@ internal partial class Module7
   /// (2^64 - 1) / 16 = 1152921504606846975, the largest count of 16-byte entries that fits in 64
   /// bits.
   /// </summary>
-  internal static unsafe ulong EntryVectorMaxSize(std.acr* self) => 1152921504606846975;
+  internal static unsafe ulong EntryVectorMaxSize(std.EntryVector* self) => 1152921504606846975;
 
   internal static unsafe std.acz* ForwardEntryTraits(std.acz* self) => self;
 
@@ -721,7 +721,7 @@ internal partial class Module7
   {
   }
 
-  internal static unsafe std.acp* MoveEntryRange(std.acr* self, std.acp* _First, std.acp* _Last, std.acp* _Ptr) => UninitializedMoveEntries(_First, _Last, _Ptr, (std.acx*) self);
+  internal static unsafe std.acp* MoveEntryRange(std.EntryVector* self, std.acp* _First, std.acp* _Last, std.acp* _Ptr) => UninitializedMoveEntries(_First, _Last, _Ptr, (std.acx*) self);
 
   internal static unsafe std.acp* ConstEntryIteratorAddress(std.acm* self) => (std.acp*) *(long*) self;
 

@@ -96,18 +96,18 @@ internal unsafe partial class Module7
 		return *(CSavXml.XmlItem**)self;
 	}
 
-	private static unsafe aen* GetItemsBegin(aev* self, aen* result)
+	private static unsafe aen* GetItemsBegin(ItemVector* self, aen* result)
 	{
 		*(long*)result = *(long*)self;
 		return result;
 	}
 
-	private static unsafe void ReleaseItems(aev* self)
+	private static unsafe void ReleaseItems(ItemVector* self)
 	{
 		FreeItemVector(self);
 	}
 
-	private static unsafe aen* InsertItem(aev* self, aen* result, aeo _Where, CSavXml.XmlItem* _Val)
+	private static unsafe aen* InsertItem(ItemVector* self, aen* result, aeo _Where, CSavXml.XmlItem* _Val)
 	{
 		InsertItemCopy(self, result, _Where, _Val);
 		return result;
@@ -192,7 +192,7 @@ internal unsafe partial class Module7
 		return (aey*)self;
 	}
 
-	private static unsafe void OrphanItemRange(aev* self, CSavXml.XmlItem* first, CSavXml.XmlItem* last)
+	private static unsafe void OrphanItemRange(ItemVector* self, CSavXml.XmlItem* first, CSavXml.XmlItem* last)
 	{
 	}
 
@@ -253,7 +253,7 @@ internal unsafe partial class Module7
 	/// fits in 64 bits (about 2^64 / 80). Keep it in step with the other max-size helpers and with
 	/// the 80-byte item size.
 	/// </summary>
-	private static unsafe ulong GetItemsMaxSize(aev* self)
+	private static unsafe ulong GetItemsMaxSize(ItemVector* self)
 	{
 		return 230584300921369395uL;
 	}
@@ -419,7 +419,7 @@ internal unsafe partial class Module7
 	{
 	}
 
-	private static unsafe CSavXml.XmlItem* UninitializedCopyItems(aev* self, CSavXml.XmlItem* _First, CSavXml.XmlItem* _Last, CSavXml.XmlItem* _Ptr)
+	private static unsafe CSavXml.XmlItem* UninitializedCopyItems(ItemVector* self, CSavXml.XmlItem* _First, CSavXml.XmlItem* _Last, CSavXml.XmlItem* _Ptr)
 	{
 		return CopyItems(_First, _Last, _Ptr, (aey*)self);
 	}

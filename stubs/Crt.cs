@@ -32,13 +32,13 @@ namespace std
     internal struct mw { internal struct _Bxty { } }
 
     /// <summary>A vector of CSavXml.XmlItem.</summary>
-    internal unsafe struct aev { internal void* First; internal void* Last; internal void* End; }
+    internal unsafe struct ItemVector { internal void* First; internal void* Last; internal void* End; }
 
     /// <summary>A vector of WaypointAttribute.</summary>
-    internal unsafe struct du { internal void* First; internal void* Last; internal void* End; }
+    internal unsafe struct WaypointVector { internal void* First; internal void* Last; internal void* End; }
 
     /// <summary>A vector of acp.</summary>
-    internal unsafe struct acr { internal void* First; internal void* Last; internal void* End; }
+    internal unsafe struct EntryVector { internal void* First; internal void* Last; internal void* End; }
 
     [StructLayout(LayoutKind.Sequential, Size = 16)]
     internal unsafe struct acp { internal char* First; internal int Second; }
@@ -443,7 +443,7 @@ internal unsafe partial class Module7
         *right = default;
     }
 
-    internal static void FreeItemVector(std.aev* self)
+    internal static void FreeItemVector(std.ItemVector* self)
     {
         for (CSavXml.XmlItem* item = (CSavXml.XmlItem*)self->First; item < self->Last; item++)
         {
@@ -454,7 +454,7 @@ internal unsafe partial class Module7
     }
 
     /// <summary>Inserts a copy of val before where, growing the vector, and points result at it.</summary>
-    internal static void InsertItemCopy(std.aev* self, std.aen* result, std.aeo where, CSavXml.XmlItem* val)
+    internal static void InsertItemCopy(std.ItemVector* self, std.aen* result, std.aeo where, CSavXml.XmlItem* val)
     {
         CSavXml.XmlItem copy;
         CopyItem(&copy, val);
@@ -514,13 +514,13 @@ internal unsafe partial class Module7
         return 0;
     }
 
-    internal static void FreeWaypointVector(std.du* vector)
+    internal static void FreeWaypointVector(std.WaypointVector* vector)
     {
         NativeMemory.Free(vector->First);
         *vector = default;
     }
 
-    internal static void FreeEntryVector(std.acr* vector)
+    internal static void FreeEntryVector(std.EntryVector* vector)
     {
         NativeMemory.Free(vector->First);
         *vector = default;

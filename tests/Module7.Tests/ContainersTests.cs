@@ -193,7 +193,7 @@ public unsafe class ContainersTests
         Assert.Equal("AKeyThatIsMuchLongerThanThirtyO", new string(items[1].Key));
         Assert.True(Module7.MoveWaypointRange(null, items, items + 2, items + 1) == items + 3);
         Assert.Equal("Speed", new string(items[1].Key));
-        std.du vector = new std.du { First = items, Last = items + 3, End = items + 3 };
+        std.WaypointVector vector = new std.WaypointVector { First = items, Last = items + 3, End = items + 3 };
         Module7.TidyWaypointVector(&vector);
         Assert.True(vector.First == null && vector.Last == null && vector.End == null);
 
@@ -204,7 +204,7 @@ public unsafe class ContainersTests
         Assert.True(Module7.EntryIteratorTarget(Module7.AdvanceEntryIterator(&cursor)) == entries + 1);
         Assert.True(Module7.MoveEntryRange(null, entries, entries + 1, entries + 2) == entries + 3);
         Assert.Equal(5, entries[2].Second);
-        std.acr entryVector = new std.acr { First = entries, Last = entries + 3, End = entries + 3 };
+        std.EntryVector entryVector = new std.EntryVector { First = entries, Last = entries + 3, End = entries + 3 };
         Module7.TidyEntryVector(&entryVector);
         Assert.True(entryVector.First == null);
 

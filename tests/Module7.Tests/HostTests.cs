@@ -232,8 +232,8 @@ public unsafe class HostTests
             Assert.True(T(items) == "aA" && items->Name.Ptr != a.Name.Ptr);
             ((delegate*<aey*, Item*, void>)F("DestroyItem"))(null, items);
         }
-        var insert = (delegate*<aev*, aen*, aeo, Item*, aen*>)F("InsertItem");
-        aev v = default;
+        var insert = (delegate*<ItemVector*, aen*, aeo, Item*, aen*>)F("InsertItem");
+        ItemVector v = default;
         aen at;
         insert(&v, &at, new aeo { Ptr = v.Last }, &a);
         insert(&v, &at, new aeo { Ptr = v.Last }, &b);
@@ -245,7 +245,7 @@ public unsafe class HostTests
         Assert.Equal("cC", T(((delegate*<aen*, Item*>)F("DereferenceItemIterator"))(((delegate*<aen*, aen*>)F("DecrementItemIterator"))(&at))));
         ((delegate*<Item*, Item*, void>)F("SwapItems"))(f, f + 3);
         Assert.Equal("cCaA", T(f) + T(f + 3));
-        ((delegate*<aev*, void>)F("ReleaseItems"))(&v);
+        ((delegate*<ItemVector*, void>)F("ReleaseItems"))(&v);
         Assert.True(v.First == null && v.Last == null && ((delegate*<Item*, uint, void*>)F("DeleteItem"))(&b, 0u) == &b && b.Name.Ptr == null);
 
         var assign = (delegate*<wstring*, wstring*, wstring*>)F("AssignString");
