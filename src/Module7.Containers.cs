@@ -552,29 +552,29 @@ internal partial class Module7
   /// Two iterators are compared by the address they hold.
   /// </summary>
   [return: MarshalAs(UnmanagedType.U1)]
-  internal static unsafe bool EntryIteratorsDiffer(std.acq* self, std.acq* _Right) => *(long*) self != *(long*) _Right;
+  internal static unsafe bool EntryIteratorsDiffer(std.EntryIterator* self, std.EntryIterator* _Right) => *(long*) self != *(long*) _Right;
 
   /// <summary>
   /// Moves by one 16-byte entry. Changing the entry size means changing this step, the allocation
   /// size and the max-size constants together.
   /// </summary>
-  internal static unsafe std.acq* AdvanceEntryIterator(std.acq* self)
+  internal static unsafe std.EntryIterator* AdvanceEntryIterator(std.EntryIterator* self)
   {
     *(long*) self += 16L;
     return self;
   }
 
-  internal static unsafe std.acp* EntryIteratorTarget(std.acq* self) => (std.acp*) *(long*) self;
+  internal static unsafe std.acp* EntryIteratorTarget(std.EntryIterator* self) => (std.acp*) *(long*) self;
 
-  internal static unsafe std.acm* AdvanceConstEntryIterator(std.acm* self)
+  internal static unsafe std.ConstEntryIterator* AdvanceConstEntryIterator(std.ConstEntryIterator* self)
   {
     *(long*) self += 16L;
     return self;
   }
 
-  internal static unsafe std.acp* ConstEntryIteratorTarget(std.acm* self) => (std.acp*) *(long*) self;
+  internal static unsafe std.acp* ConstEntryIteratorTarget(std.ConstEntryIterator* self) => (std.acp*) *(long*) self;
 
-  internal static unsafe std.acm* BeginOfEntryVector(std.EntryVector* self, std.acm* result)
+  internal static unsafe std.ConstEntryIterator* BeginOfEntryVector(std.EntryVector* self, std.ConstEntryIterator* result)
   {
     *(long*) result = *(long*) self;
     return result;
@@ -585,11 +585,11 @@ internal partial class Module7
   internal static unsafe std.acp* ForwardEntry(std.acp* _Val) => _Val;
 
   [return: MarshalAs(UnmanagedType.U1)]
-  internal static unsafe bool EntryIteratorsEqual(std.acq* self, std.acq* _Right) => *(long*) self == *(long*) _Right;
+  internal static unsafe bool EntryIteratorsEqual(std.EntryIterator* self, std.EntryIterator* _Right) => *(long*) self == *(long*) _Right;
 
-  internal static unsafe std.acp* ConstEntryIteratorPointer(std.acm* self) => (std.acp*) *(long*) self;
+  internal static unsafe std.acp* ConstEntryIteratorPointer(std.ConstEntryIterator* self) => (std.acp*) *(long*) self;
 
-  internal static unsafe std.acm* InitConstEntryIterator(std.acm* self, std.acp* _Parg, std._Container_base0* _Pvector)
+  internal static unsafe std.ConstEntryIterator* InitConstEntryIterator(std.ConstEntryIterator* self, std.acp* _Parg, std._Container_base0* _Pvector)
   {
     *(long*) self = (long) _Parg;
     return self;
@@ -601,11 +601,11 @@ internal partial class Module7
 
   internal static unsafe std.acv* EntryPairValue(std.acw* self) => (std.acv*) self;
 
-  internal static unsafe void CopyEntryIterator(std.acq* self, std.acq* other)
+  internal static unsafe void CopyEntryIterator(std.EntryIterator* self, std.EntryIterator* other)
   {
   }
 
-  internal static unsafe std.acq* InitEntryIterator(std.acq* self, std.acp* _Parg, std._Container_base0* _Pvector)
+  internal static unsafe std.EntryIterator* InitEntryIterator(std.EntryIterator* self, std.acp* _Parg, std._Container_base0* _Pvector)
   {
     *(long*) self = (long) _Parg;
     return self;
@@ -723,7 +723,7 @@ internal partial class Module7
 
   internal static unsafe std.acp* MoveEntryRange(std.EntryVector* self, std.acp* _First, std.acp* _Last, std.acp* _Ptr) => UninitializedMoveEntries(_First, _Last, _Ptr, (std.acx*) self);
 
-  internal static unsafe std.acp* ConstEntryIteratorAddress(std.acm* self) => (std.acp*) *(long*) self;
+  internal static unsafe std.acp* ConstEntryIteratorAddress(std.ConstEntryIterator* self) => (std.acp*) *(long*) self;
 
   internal static unsafe void ConstructWaypointFromNameViaTraits(std.aci* _Al, WaypointAttribute* _Ptr, e.fr* name, char** value)
   {

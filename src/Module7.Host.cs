@@ -258,7 +258,7 @@ internal unsafe partial class Module7
 		return 230584300921369395uL;
 	}
 
-	private static unsafe aes* InitStringIterator(aes* self, char* _Parg, _Container_base0* _Pstring)
+	private static unsafe StringIterator* InitStringIterator(StringIterator* self, char* _Parg, _Container_base0* _Pstring)
 	{
 		*(long*)self = (nint)_Parg;
 		return self;
@@ -303,7 +303,7 @@ internal unsafe partial class Module7
 		Deallocate(_Ptr, _Count, 80uL);
 	}
 
-	private static unsafe aet* InitConstStringIterator(aet* self, char* _Parg, _Container_base0* _Pstring)
+	private static unsafe ConstStringIterator* InitConstStringIterator(ConstStringIterator* self, char* _Parg, _Container_base0* _Pstring)
 	{
 		*(long*)self = (nint)_Parg;
 		return self;
@@ -440,7 +440,7 @@ internal unsafe partial class Module7
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	private static unsafe bool StringIteratorsEqual(aet* self, aet* _Right)
+	private static unsafe bool StringIteratorsEqual(ConstStringIterator* self, ConstStringIterator* _Right)
 	{
 		return *(long*)self == *(long*)_Right;
 	}
@@ -450,26 +450,26 @@ internal unsafe partial class Module7
 	/// to give a count of characters. Two pointers 10 bytes apart are 5 characters apart. The
 	/// subtraction is done before the shift.
 	/// </summary>
-	private static unsafe long StringIteratorDistance(aet* self, aet* _Right)
+	private static unsafe long StringIteratorDistance(ConstStringIterator* self, ConstStringIterator* _Right)
 	{
 		return *(long*)self - *(long*)_Right >> 1;
 	}
 
-	private static unsafe long StringIteratorDistanceFrom(aes* self, aet* _Right)
+	private static unsafe long StringIteratorDistanceFrom(StringIterator* self, ConstStringIterator* _Right)
 	{
 		return *(long*)self - *(long*)_Right >> 1;
 	}
 
-	private static unsafe char* DereferenceStringIterator(aes* self)
+	private static unsafe char* DereferenceStringIterator(StringIterator* self)
 	{
 		return *(char**)self;
 	}
 
-	private static unsafe void VerifyStringIteratorPair(aet* self, aet* other)
+	private static unsafe void VerifyStringIteratorPair(ConstStringIterator* self, ConstStringIterator* other)
 	{
 	}
 
-	private static unsafe char* DereferenceConstStringIterator(aet* self)
+	private static unsafe char* DereferenceConstStringIterator(ConstStringIterator* self)
 	{
 		return *(char**)self;
 	}

@@ -46,10 +46,10 @@ namespace std
     internal unsafe struct aen { internal void* Ptr; }
     internal unsafe struct aeo { internal void* Ptr; }
     internal unsafe struct aeu { internal void* Ptr; }
-    internal unsafe struct aes { internal void* Ptr; }
-    internal unsafe struct aet { internal void* Ptr; }
-    internal unsafe struct acm { internal void* Ptr; }
-    internal unsafe struct acq { internal void* Ptr; }
+    internal unsafe struct StringIterator { internal void* Ptr; }
+    internal unsafe struct ConstStringIterator { internal void* Ptr; }
+    internal unsafe struct ConstEntryIterator { internal void* Ptr; }
+    internal unsafe struct EntryIterator { internal void* Ptr; }
 
     internal struct acg { }
     internal struct aci { }

@@ -199,7 +199,7 @@ public unsafe class ContainersTests
 
         std.acp* entries = Module7.AllocateEntries(null, 3ul);
         entries[0].Second = 5;
-        std.acq cursor = default;
+        std.EntryIterator cursor = default;
         Module7.InitEntryIterator(&cursor, entries, null);
         Assert.True(Module7.EntryIteratorTarget(Module7.AdvanceEntryIterator(&cursor)) == entries + 1);
         Assert.True(Module7.MoveEntryRange(null, entries, entries + 1, entries + 2) == entries + 3);
