@@ -110,7 +110,7 @@ internal partial class Module7
     int result;
     // An existing path skips placement, so a repeat call goes straight to the controller dialog
     // with the current path.
-    if (*(long*) Path == 0L)
+    if (*Path == null)
     {
       result = PositionVehicleCommand(Path, VehicleID, 1102);
       if (result != 1)
@@ -501,7 +501,7 @@ internal partial class Module7
   internal static unsafe int DragDrive(PathHeader** Path, ObjectMapEntry* VehicleID, int SubCommand)
   {
     int result;
-    if (*(long*) Path == 0L)
+    if (*Path == null)
     {
       result = PositionVehicleCommand(Path, VehicleID, 1100);
       if (result != 1)
@@ -517,7 +517,7 @@ internal partial class Module7
   internal static unsafe int ParkDrive(PathHeader** Path, ObjectMapEntry* VehicleID)
   {
     int result = 1;
-    if (*(long*) Path == 0L)
+    if (*Path == null)
       result = PositionVehicleCommand(Path, VehicleID, 1112);
     return result;
   }
