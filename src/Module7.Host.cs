@@ -17,14 +17,14 @@ internal unsafe partial class Module7
 
 	private static unsafe int GetKeywordInput(char* pszPrompt, ReplyBuffer* buf)
 	{
-		// The buffer behind ReplyBuffer must hold at least 1024 characters, because that length is passed
+		// The reply buffer must hold at least 1024 characters, because that length is passed
 		// on as the limit for the reply.
 		return acedGetKword(pszPrompt, (char*)buf, 1024uL);
 	}
 
 	private static unsafe int GetStringInput(int cronly, char* prompt, ReplyBuffer* buf)
 	{
-		// The 1024-character limit applies here as well, so a smaller ReplyBuffer buffer would be overrun
+		// The 1024-character limit applies here as well, so a smaller reply buffer would be overrun
 		// by a long reply.
 		return acedGetString(cronly, prompt, (char*)buf, 1024uL);
 	}
